@@ -1,0 +1,212 @@
+using System;
+using System.Linq;
+
+namespace TB_Client
+{
+    class game_trailer_detectSAVE
+    {
+        string[] result;
+        private string color = "";
+        private string OUTPUT = "";
+        private string[] accessories;
+
+        public string accessories_back(string _nameless)
+        {
+            string returnde = null;
+            for (int i = 0; i < result.Count(); i++)
+            {
+                if (result[i].Contains("vehicle_accessory : " + _nameless + " {"))
+                {
+                    for(int j = i;  j < result.Count(); j++)
+                    {
+                        if (result[j].Contains("_jeep"))
+                        {
+                            returnde = "jeep";
+                            break;
+                        }
+                        if (result[j].Contains("data_path: "))
+                        {
+                            string hodnota = result[j].Replace("data_path: \"/def/vehicle/trailer/",
+                                "").Replace(Environment.NewLine, "").Replace("/chassis", "")
+                                .Replace(" ", "").Replace("\r", "").Replace("\n", "")
+                                .Replace("\"", "").Replace("/cargo", "").Replace("/", "_")
+                                .Replace("_d", "_double").Replace("_short", "");
+                            if (result[j].Contains("_y.sii"))
+                                color = "_yellow";
+                            if (result[j].Contains("_b.sii"))
+                                color = "_blue";
+                            if (result[j].Contains("_r.sii"))
+                                color = "_red";
+                            var split = hodnota.Split('.');
+                            if (split.Length == 1) break;
+                            returnde = split[0];
+
+                            break;
+                        }
+                    }
+                }
+
+            }
+
+            return returnde;
+        }
+        public string delivery_accessories(string _nameless)
+        {
+            string returner_message = "tr_last: " + _nameless;
+            accessories = new string[6];
+            string slave="";
+
+            if (_nameless != "")
+            {
+                for (int i = 0; i < result.Count(); i++)
+                {
+                    if (result[i].Contains("trailer : " + _nameless + " {")) //najde naveš
+                    {
+                        for (int j = i; j < result.Count(); j++)
+                        {
+                            string husplito = result[j];
+                            husplito = husplito.Replace(Environment.NewLine, "");
+                            husplito = husplito.Replace(" ", "");
+                            husplito = husplito.Replace("\r", "");
+                            husplito = husplito.Replace("\n", "");
+                            if (husplito.Contains("slave_trailer"))
+                            {
+                                slave = husplito.Replace("slave_trailer:", "");
+                                slave = slave.Replace(Environment.NewLine, "");
+                                slave = slave.Replace(" ", "");
+                                slave = slave.Replace("\r", "");
+                                slave = slave.Replace("\n", "");
+                                returner_message += "\r\nslave: " + slave;
+
+                            }
+                            else if (husplito.Contains("accessories[0]"))
+                            {
+                                accessories[0] = husplito.Replace("accessories[0]:", "");
+                                accessories[0] = accessories[0].Replace(Environment.NewLine, "");
+                                accessories[0] = accessories[0].Replace(" ", "");
+                                accessories[0] = accessories[0].Replace("\r", "");
+                                accessories[0] = accessories[0].Replace("\n", "");
+                                returner_message += "\r\naccessory[1]: " + accessories[0];
+                                if (accessories_back(accessories[0]) == "jeep")
+                                {
+                                    returner_message += "\r\nJEEP";
+                                    delivery_accessories(slave);
+                                }
+                                else
+                                {
+                                    returner_message += "\r\n";
+                                    returner_message += "\r\n" + accessories_back(accessories[0]);
+                                    if (accessories_back(accessories[0]) != null && OUTPUT == "" && !accessories_back(accessories[0]).Contains("spreader") || accessories_back(accessories[0]).Contains("schw"))
+                                        OUTPUT = accessories_back(accessories[0]) + color;
+                                }
+                            }
+                            else if (husplito.Contains("accessories[1]"))
+                            {
+                                accessories[1] = husplito.Replace("accessories[1]:", "");
+                                accessories[1] = accessories[1].Replace(Environment.NewLine, "");
+                                accessories[1] = accessories[1].Replace(" ", "");
+                                accessories[1] = accessories[1].Replace("\r", "");
+                                accessories[1] = accessories[1].Replace("\n", "");
+                                returner_message += "\r\naccessory[2]: " + accessories[1];
+                                returner_message += "\r\n" + accessories_back(accessories[1]);
+
+                            }
+                            else if (husplito.Contains("accessories[2]"))
+                            {
+                                accessories[2] = husplito.Replace("accessories[2]:", "");
+                                accessories[2] = accessories[2].Replace(Environment.NewLine, "");
+                                accessories[2] = accessories[2].Replace(" ", "");
+                                accessories[2] = accessories[2].Replace("\r", "");
+                                accessories[2] = accessories[2].Replace("\n", "");
+                                returner_message += "\r\naccessory[3]: " + accessories[2];
+                                returner_message += "\r\n" + accessories_back(accessories[2]);
+
+                            }
+                            else if (husplito.Contains("accessories[3]"))
+                            {
+                                accessories[3] = husplito.Replace("accessories[3]:", "");
+                                accessories[3] = accessories[3].Replace(Environment.NewLine, "");
+                                accessories[3] = accessories[3].Replace(" ", "");
+                                accessories[3] = accessories[3].Replace("\r", "");
+                                accessories[3] = accessories[3].Replace("\n", "");
+                                returner_message += "\r\naccessory[4]: " + accessories[3];
+                                returner_message += "\r\n" + accessories_back(accessories[3]);
+                                if (accessories_back(accessories[3]) != null)
+                                    OUTPUT = accessories_back(accessories[3]) + color;
+                            }
+                            else if (husplito.Contains("accessories[4]"))
+                            {
+                                accessories[4] = husplito.Replace("accessories[4]:", "");
+                                accessories[4] = accessories[4].Replace(Environment.NewLine, "");
+                                accessories[4] = accessories[4].Replace(" ", "");
+                                accessories[4] = accessories[4].Replace("\r", "");
+                                accessories[4] = accessories[4].Replace("\n", "");
+                                returner_message += "\r\naccessory[5]: " + accessories[4];
+                                returner_message += "\r\n" + accessories_back(accessories[4]);
+                                if (accessories_back(accessories[4]) != null)
+                                    OUTPUT = accessories_back(accessories[4]) + color;
+                            }
+                            else if (husplito.Contains("accessories[5]"))
+                            {
+                                accessories[5] = husplito.Replace("accessories[5]:", "");
+                                accessories[5] = accessories[5].Replace(Environment.NewLine, "");
+                                accessories[5] = accessories[5].Replace(" ", "");
+                                accessories[5] = accessories[5].Replace("\r", "");
+                                accessories[5] = accessories[5].Replace("\n", "");
+                                returner_message += "\r\naccessory[6]: " + accessories[5];
+                                returner_message += "\r\n" + accessories_back(accessories[5]);
+                                if (accessories_back(accessories[5]) != null)
+                                    OUTPUT = accessories_back(accessories[5]) + color;
+                            }
+                            else if (husplito == "}")
+                            {
+                                returner_message += "\r\n____";
+                                break;
+                            }
+
+                        }
+
+                        break;
+                    }
+                }
+            }
+
+            return OUTPUT;
+        }
+
+        public string FindDelivery(string msg)
+        {
+            var returner_message = "";
+            string trailerVin = "";
+            string[] accessories = new string[6];
+            result = msg.Split('\r');
+            for (int i = 0; i < result.Count(); i++)
+            {
+
+                if (result[i].Contains("company : company."))//najde první moménet aktivního úkolu
+                {
+                    for (int j = i; j < result.Count(); j++)
+                    {
+                        if (result[j].Contains("delivered_trailer: ") && !result[j].Contains("null"))
+                        {
+                            trailerVin = result[j].Replace("delivered_trailer:", "");
+                            trailerVin = trailerVin.Replace(Environment.NewLine, "");
+                            trailerVin = trailerVin.Replace(" ", "");
+                            trailerVin = trailerVin.Replace("\r", "");
+                            trailerVin = trailerVin.Replace("\n", "");
+                            break;
+                        }
+                        else if (result[j] == "}")
+                        {
+                            break;
+                        }
+
+                    }
+                    break;
+                }
+            }
+            returner_message += "tr_last: " + trailerVin;
+            return delivery_accessories(trailerVin);
+        }
+    }
+}
