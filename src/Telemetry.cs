@@ -840,12 +840,11 @@ namespace TB_Client
             {
                 try //Need wait new file
                 {
-                    hash h = new hash();
-                    var hashValue = h.getHashFileMD5(autoSavePath);
+                    var hashValue = Crypt.getHashFileMD5(autoSavePath);
                     // Polls every 500 ms until the autosave's MD5 changes, meaning the game wrote
                     // a new save. It also stops when Nastaveni.hra becomes "nic". Until then this
                     // handler does not return.
-                    while (hashValue == h.getHashFileMD5(autoSavePath) && Nastaveni.hra != "nic")
+                    while (hashValue == Crypt.getHashFileMD5(autoSavePath) && Nastaveni.hra != "nic")
                     {
                         Thread.Sleep(500);
                     }

@@ -50,9 +50,9 @@ namespace TB_Client.controllers
         {
             // This call is not awaited, so the texts below are set before WebView2 is ready.
             this.sets();
-            this.lblLoading.Text = languages.client.nacitani;
-            this.openProfile.Text = languages.client.open_profile;
-            this.showOnaMapToolStripMenuItem.Text = languages.client.show_map;
+            this.lblLoading.Text = languages.stringy.nacitani;
+            this.openProfile.Text = languages.stringy.open_profile;
+            this.showOnaMapToolStripMenuItem.Text = languages.stringy.show_map;
         }
 
         private void webViewCompany_NavigationCompleted(

@@ -400,6 +400,12 @@ namespace TB_Client.languages {
             }
         }
         
+        internal static string nacitani {
+            get {
+                return ResourceManager.GetString("nacitani", resourceCulture);
+            }
+        }
+        
         internal static string name_notfound {
             get {
                 return ResourceManager.GetString("name_notfound", resourceCulture);
@@ -415,6 +421,12 @@ namespace TB_Client.languages {
         internal static string open {
             get {
                 return ResourceManager.GetString("open", resourceCulture);
+            }
+        }
+        
+        internal static string open_profile {
+            get {
+                return ResourceManager.GetString("open_profile", resourceCulture);
             }
         }
         
