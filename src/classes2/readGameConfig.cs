@@ -120,9 +120,9 @@ namespace TB_Client.classes2
                         // The value is taken from the fourth colon-separated field; a line with
                         // fewer fields throws and stops the scan.
                         String[] parametry = content[i].Split(':');
-                        // Assumes the current culture uses a comma decimal separator: "1.5"
-                        // becomes "1,5", which that culture parses as 1.5.
-                        float warp = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("warp", "").Replace('.', ','));
+                        // The log writes a dot as the decimal separator, so the value is read
+                        // the same whatever the culture: "1.5" is 1.5.
+                        float warp = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("warp", ""), System.Globalization.CultureInfo.InvariantCulture);
                         // Only a warp greater than 1 is reported; 1 or less leaves cp unchanged.
                         if (warp > 1)
                         {
@@ -140,7 +140,7 @@ namespace TB_Client.classes2
                     {
                         // Pres konzoli zmenil t_locked_fps
                         String[] parametry = content[i].Split(':');
-                        float t_locked_fps = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("t_locked_fps", "").Replace("uset", "").Replace('.', ','));
+                        float t_locked_fps = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("t_locked_fps", "").Replace("uset", ""), System.Globalization.CultureInfo.InvariantCulture);
                         // Any positive locked frame rate is reported; 0 is not.
                         if (t_locked_fps > 0)
                         {
@@ -156,7 +156,7 @@ namespace TB_Client.classes2
                     {
 
                         String[] parametry = content[i].Split(':');
-                        float t_averaging_window_length = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("t_averaging_window_length", "").Replace("uset", "").Replace('.', ','));
+                        float t_averaging_window_length = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("t_averaging_window_length", "").Replace("uset", ""), System.Globalization.CultureInfo.InvariantCulture);
                         // Written as !(x > 0) so that zero, negative values and NaN are all
                         // reported.
                         if (!(t_averaging_window_length > 0))
@@ -172,7 +172,7 @@ namespace TB_Client.classes2
                     if (content[i].Contains(" : t_averaging_window_duration ") || content[i].Contains(" : uset t_averaging_window_duration "))
                     {
                         String[] parametry = content[i].Split(':');
-                        float t_averaging_window_duration = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("t_averaging_window_duration", "").Replace("uset", "").Replace('.', ','));
+                        float t_averaging_window_duration = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("t_averaging_window_duration", "").Replace("uset", ""), System.Globalization.CultureInfo.InvariantCulture);
                         if (!(t_averaging_window_duration > 0))
                         {
                             cp = new CheckProcess()
