@@ -14,7 +14,7 @@
 
 static int write_frame(const char *map, const char *frame)
 {
-    char tmp[4096];
+    char tmp[4096 + 8];
     snprintf(tmp, sizeof tmp, "%s.tmp", map);
     FILE *f = fopen(tmp, "w");
     if (!f)
