@@ -121,6 +121,10 @@ namespace TB_Client.Tests
         public static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string Home = Environment.GetEnvironmentVariable("HOME");
         private static readonly List<Process> started = new List<Process>();
+        /// <summary>
+        /// A local address where nothing listens, so calls to the service fail at once.
+        /// </summary>
+        public const string NoService = "http://127.0.0.1:9/prod";
         private static Process game;
         private static Process service;
         private static string serviceUrl;
