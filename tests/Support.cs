@@ -18,17 +18,19 @@ using Xunit;
 namespace TB_Client.Tests
 {
     /// <summary>
-    /// The window's thread: the main window is built once, as Program builds it, and every test
-    /// body runs on its thread; waits pump its messages, so its timer and handed-on calls run.
+    /// The window's thread: the main window is built once, as Program builds it, and the tests of
+    /// the window run on its thread; their waits pump its messages, so its timer and handed-on
+    /// calls run. Tests that run elsewhere leave the timer still.
     /// </summary>
     static class Ui
     {
         private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         private static Form1 form;
+        private static readonly Thread thread;
 
         static Ui()
         {
-            Thread thread = new Thread(() =>
+            thread = new Thread(() =>
             {
                 foreach (Action action in work.GetConsumingEnumerable())
                     action();
@@ -48,7 +50,6 @@ namespace TB_Client.Tests
                     form = new Form1(true);
                     form.Show();
                 }
-                Globals.form = form;
                 return form;
             }
         }
@@ -62,6 +63,7 @@ namespace TB_Client.Tests
                 {
                     try
                     {
+                        Globals.form = Form;
                         test();
                     }
                     catch (Exception ex)
@@ -83,7 +85,8 @@ namespace TB_Client.Tests
             {
                 if (DateTime.Now > end)
                     throw new TimeoutException("Waited in vain for: " + what);
-                Application.DoEvents();
+                if (Thread.CurrentThread == thread)
+                    Application.DoEvents();
                 Thread.Sleep(20);
             }
         }
