@@ -157,12 +157,15 @@ namespace TB_Client
         }
 
         /// <summary>
-        /// Id 0 is the client's own status, shown below the grid; a serviceId of 0 means none.
+        /// Id 0 is the client's own status, shown below the grid with the profile in use; a
+        /// serviceId of 0 means none.
         /// </summary>
         public void SetStatusDelivery(int id, int status, int serviceId)
         {
             string text = statusText((_StatusDelivery)status);
-            if (id == 0)
+            if (id == 0 && Nastaveni.gp.profile != "")
+                onUi(() => panelLogged.lblStatus.Text = languages.stringy.profile + ": " + Nastaveni.gp.profile);
+            else if (id == 0)
                 onUi(() => panelLogged.lblStatus.Text = text);
             else if (serviceId != 0)
                 setCells(id, "status", text, "serviceId", serviceId);
