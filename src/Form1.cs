@@ -231,6 +231,16 @@ namespace TB_Client
                 action();
         }
 
+        /// <summary>
+        /// The process checker, suspended while no game runs, does not keep the client open once
+        /// its window is closed.
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            panelLogged.processesChecker.IsBackground = true;
+            base.OnFormClosed(e);
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)

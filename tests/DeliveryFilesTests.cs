@@ -6,6 +6,7 @@ using Xunit;
 
 namespace TB_Client.Tests
 {
+    [Collection("client")]
     public class DeliveryFilesTests
     {
         private static DeliveryData Delivery(int id, int lastDistance)

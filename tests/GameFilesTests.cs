@@ -14,6 +14,7 @@ namespace TB_Client.Tests
     /// The readers of the game's files, on files written under the test's HOME; they run off the
     /// window's thread, so its timer leaves Nastaveni.hra as each test sets it.
     /// </summary>
+    [Collection("client")]
     public class GameFilesTests : IDisposable
     {
         private static readonly string GameFolder = Path.Combine(StandIns.Home, "Euro Truck Simulator 2");

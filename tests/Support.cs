@@ -117,6 +117,23 @@ namespace TB_Client.Tests
     }
 
     /// <summary>
+    /// All the tests share the window; once they have run, it is closed as a user closes it, and
+    /// the stand-ins are stopped.
+    /// </summary>
+    [CollectionDefinition("client")]
+    public class ClientCollection : ICollectionFixture<ClientCollection.Closing>
+    {
+        public class Closing : IDisposable
+        {
+            public void Dispose()
+            {
+                Ui.Run(() => Ui.Form.Close());
+                StandIns.StopAll();
+            }
+        }
+    }
+
+    /// <summary>
     /// The stand-ins of stubs/: the game and the service, started as the README starts them.
     /// </summary>
     static class StandIns

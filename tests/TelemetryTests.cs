@@ -10,6 +10,7 @@ namespace TB_Client.Tests
     /// Deliveries followed through the window's timer, Telemetry and the SDK stand-in, fed by
     /// frames in the telemetry map while the game stand-in runs.
     /// </summary>
+    [Collection("client")]
     public class TelemetryTests
     {
         private static readonly string AutoSave = Path.Combine(StandIns.Home, "save", "autosave", "game.sii");
@@ -230,6 +231,7 @@ namespace TB_Client.Tests
                 Ui.Form.statusOnline = true;
                 JObject job = Frames.Job("Zlin", 1006);
                 int id = Start(job);
+                Ui.WaitUntil(() => Actual.dataDecrypted.startDate != 0, "the service's date taken at the start");
                 Frames.Write(job.With("TruckValues.CurrentValues.DashboardValues.Odometer", 1005));
                 Ui.WaitUntil(() => Actual.dataDecrypted.drivenKm == 5, "distance counted");
                 Frames.Write(job.With("SpecialEventsValues", new { OnJob = false, JobDelivered = true }));

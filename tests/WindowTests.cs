@@ -9,6 +9,7 @@ using Xunit;
 
 namespace TB_Client.Tests
 {
+    [Collection("client")]
     public class WindowTests
     {
         private static button Entry(string name)

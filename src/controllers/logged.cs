@@ -47,7 +47,6 @@ namespace TB_Client.controllers
             company.setLabels();
             premium.btnPrem.Text = languages.stringy.premium;
             processesChecker = new Thread(checkProcesses);
-            processesChecker.IsBackground = true;
             click_checker("deliveries");
         }
 
