@@ -63,8 +63,9 @@ namespace SCSSdkClient
             bool newTimestamp;
             try
             {
-                newTimestamp = File.GetLastWriteTimeUtc(MapFile) != lastWrite;
-                lastWrite = File.GetLastWriteTimeUtc(MapFile);
+                DateTime written = File.GetLastWriteTimeUtc(MapFile);
+                newTimestamp = written != lastWrite;
+                lastWrite = written;
                 frame = JsonConvert.DeserializeObject<SCSTelemetry>(File.ReadAllText(MapFile));
             }
             catch (Exception)
