@@ -163,10 +163,8 @@ namespace TB_Client
         public void SetStatusDelivery(int id, int status, int serviceId)
         {
             string text = statusText((_StatusDelivery)status);
-            if (id == 0 && Nastaveni.gp.profile != "")
-                onUi(() => panelLogged.lblStatus.Text = languages.stringy.profile + ": " + Nastaveni.gp.profile);
-            else if (id == 0)
-                onUi(() => panelLogged.lblStatus.Text = text);
+            if (id == 0)
+                onUi(() => panelLogged.lblStatus.Text = Nastaveni.gp.profile != "" ? languages.stringy.profile + ": " + Nastaveni.gp.profile : text);
             else if (serviceId != 0)
                 setCells(id, "status", text, "serviceId", serviceId);
             else
