@@ -66,7 +66,9 @@ namespace SCSSdkClient
                 DateTime written = File.GetLastWriteTimeUtc(MapFile);
                 newTimestamp = written != lastWrite;
                 lastWrite = written;
-                frame = JsonConvert.DeserializeObject<SCSTelemetry>(File.ReadAllText(MapFile));
+                // Shared for writing too, so the map's writer is never refused while a frame is read.
+                using (StreamReader reader = new StreamReader(new FileStream(MapFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    frame = JsonConvert.DeserializeObject<SCSTelemetry>(reader.ReadToEnd());
             }
             catch (Exception)
             {
