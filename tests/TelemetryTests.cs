@@ -42,7 +42,7 @@ namespace TB_Client.Tests
         private static int Start(JObject job)
         {
             Frames.Write(job);
-            Ui.WaitUntil(() => Actual != null && Actual.dataDecrypted.citySourceId == (string)job["JobValues"]["CitySourceId"] && Actual.dataDecrypted.remainingDeliveryTime != 0, "delivery started");
+            Ui.WaitUntil(() => Actual?.dataDecrypted?.citySourceId == (string)job["JobValues"]["CitySourceId"] && Actual.dataDecrypted.remainingDeliveryTime != 0, "delivery started");
             int id = Actual.dataDecrypted.deliveryId;
             Ui.WaitUntil(() => Actual.trace.Count > 0, "first tick");
             return id;
@@ -83,7 +83,7 @@ namespace TB_Client.Tests
                 Ready();
                 JObject job = Frames.Job("Praha", 1001);
                 Frames.Write(job.With("JobValues.CargoLoaded", false));
-                Ui.WaitUntil(() => Actual != null && Actual.dataDecrypted.citySourceId == "praha", "job taken");
+                Ui.WaitUntil(() => Actual?.dataDecrypted?.citySourceId == "praha", "job taken");
                 int id = Actual.dataDecrypted.deliveryId;
                 string file = Nastaveni.folderDeliveries + id + ".tb";
                 Assert.True(File.Exists(file));
@@ -148,7 +148,7 @@ namespace TB_Client.Tests
                     .With("GamePlay.TrainEvent", new { PayAmount = 200, SourceId = "c", TargetId = "d" });
                 JObject events = job.With("SpecialEventsValues", new { OnJob = true, Fined = true, Tollgate = true, Ferry = true, Train = true });
                 Frames.Write(job.With("JobValues.CargoLoaded", false));
-                Ui.WaitUntil(() => Actual != null && Actual.dataDecrypted.citySourceId == "plzen", "job taken");
+                Ui.WaitUntil(() => Actual?.dataDecrypted?.citySourceId == "plzen", "job taken");
                 Frames.Write(events.With("JobValues.CargoLoaded", false));
                 Ui.Pass(500);
                 Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { Actual.dataDecrypted.fines, Actual.dataDecrypted.tollgates, Actual.dataDecrypted.ferries, Actual.dataDecrypted.trains });
@@ -171,7 +171,7 @@ namespace TB_Client.Tests
                 StandIns.ServiceRunning();
                 JObject job = Frames.Job("Ostrava", 1004);
                 Frames.Write(job);
-                Ui.WaitUntil(() => Actual != null && Actual.dataDecrypted.citySourceId == "ostrava", "job taken");
+                Ui.WaitUntil(() => Actual?.dataDecrypted?.citySourceId == "ostrava", "job taken");
                 int id = Actual.dataDecrypted.deliveryId;
                 Frames.Write(job.With("SpecialEventsValues", new { OnJob = false, JobCancelled = true }));
                 Ui.WaitUntil(() => Actual == null && (string)Ui.Cell(id, "status") == languages.stringy.cancel, "job cancelled");
