@@ -55,9 +55,11 @@ namespace TB_Client
                 }
                 catch
                 {
-                    // An exception here leaves vysledek at 2, so the EXE fallback below only runs
-                    // when the output file was missing.
+                    // A failed DLL call is handled as a missing output file: the EXE fallback
+                    // below runs.
                     Log.update("  ! Problem with DLL");
+                    obsahSavu = -1;
+                    vysledek = -1;
                 }
                 if (vysledek == -1)
                 {
@@ -77,6 +79,7 @@ namespace TB_Client
                         // cannot block the child process.
                         string output = p.StandardOutput.ReadToEnd();
                         p.WaitForExit();
+                        p.Dispose();
                         // The tool reports a plain-text input instead of writing output, so the
                         // input is copied to keep output_file present.
                         if (output.Contains("Data contain a plain-text SII"))
@@ -111,6 +114,7 @@ namespace TB_Client
                     p.Start();
                     string output = p.StandardOutput.ReadToEnd();
                     p.WaitForExit();
+                    p.Dispose();
                     if (output.Contains("Data contain a plain-text SII"))
                     {
                         System.IO.File.Copy(input_file, output_file, true);
@@ -132,10 +136,14 @@ namespace TB_Client
                 obsahSavu = 0;
                 try
                 {
-                    // Copy errors are swallowed; the caller still receives the format code.
+                    // A failed copy returns -1, as a failed decryption does.
                     System.IO.File.Copy(input_file, output_file, true);
                 }
-                catch { }
+                catch
+                {
+                    obsahSavu = -1;
+                    vysledek = -1;
+                }
             }
             return vysledek;
         }
@@ -169,8 +177,8 @@ namespace TB_Client
                 List<int> dlc_vypis = new List<int>();
                 foreach (string kljic in rk.GetSubKeyNames())
                 {
-                    RegistryKey rk2 = rk.OpenSubKey(kljic);
                     // A subkey counts only when its Installed value is exactly "1".
+                    using (RegistryKey rk2 = rk.OpenSubKey(kljic))
                     if ((Convert.ToBoolean(rk2.GetValue("Installed")) == true) && (rk2.GetValue("Installed").ToString() == "1"))
                     {
                         // Subkey names are parsed as integers; a non-numeric name throws on this
@@ -185,6 +193,7 @@ namespace TB_Client
                         }
                     }
                 }
+                rk.Close();
                 Log.update("DLC's loaded (" + dlc_vypis.Count + "):");
 
                 if (dlc_vypis.Count == 0)

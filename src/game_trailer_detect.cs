@@ -105,7 +105,7 @@ namespace TB_Client
                                 {
                                     returner_message += "\r\n";
                                     returner_message += "\r\n" + accessories_back(accessories[0]);
-                                    if (accessories_back(accessories[0]) != null && OUTPUT == "" && !accessories_back(accessories[0]).Contains("spreader") || accessories_back(accessories[0]).Contains("schw"))
+                                    if (accessories_back(accessories[0]) != null && (OUTPUT == "" && !accessories_back(accessories[0]).Contains("spreader") || accessories_back(accessories[0]).Contains("schw")))
                                         OUTPUT = accessories_back(accessories[0]) + color;
                                 }
                             }
@@ -201,11 +201,11 @@ namespace TB_Client
                                 paint_job = paint_job.Replace("\n", "");
                                 paint_job = paint_job.Replace("\"", "");
                                 paint_job = paint_job.Replace(".sii", "");
-                                paint_job = paint_job.Split(new string[] { "company_paint_job/" }, StringSplitOptions.None)[1];
+                                paint_job = paint_job.Split(new string[] { "company_paint_job/" }, StringSplitOptions.None).ElementAtOrDefault(1) ?? "";
 
                                 break;
                             }
-                            else if (result[j] == "}")
+                            else if (result[j].Trim() == "}")
                             {
                                 break;
                             }
@@ -242,7 +242,7 @@ namespace TB_Client
                             trailerVin = trailerVin.Replace("\n", "");
                             break;
                         }
-                        else if (result[j] == "}")
+                        else if (result[j].Trim() == "}")
                         {
                             break;
                         }

@@ -96,7 +96,7 @@ namespace TB_Client
                                 {
                                     returner_message += "\r\n";
                                     returner_message += "\r\n" + accessories_back(accessories[0]);
-                                    if (accessories_back(accessories[0]) != null && OUTPUT == "" && !accessories_back(accessories[0]).Contains("spreader") || accessories_back(accessories[0]).Contains("schw"))
+                                    if (accessories_back(accessories[0]) != null && (OUTPUT == "" && !accessories_back(accessories[0]).Contains("spreader") || accessories_back(accessories[0]).Contains("schw")))
                                         OUTPUT = accessories_back(accessories[0]) + color;
                                 }
                             }
@@ -196,7 +196,7 @@ namespace TB_Client
                             trailerVin = trailerVin.Replace("\n", "");
                             break;
                         }
-                        else if (result[j] == "}")
+                        else if (result[j].Trim() == "}")
                         {
                             break;
                         }

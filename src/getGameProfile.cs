@@ -26,8 +26,8 @@ namespace TB_Client
             int steamId = 0;
             string localdir = "";
             string steamdir = "";
-            // Creates the key if absent; the handle it returns is not kept.
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE\\TalroDex");
+            // Creates the key if absent; the handle it returns is closed at once.
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE\\TalroDex").Close();
             Microsoft.Win32.RegistryKey key;
             key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Valve\\Steam");
 
@@ -45,12 +45,14 @@ namespace TB_Client
             }
             try
             {
-                steamId = Convert.ToInt32(key.OpenSubKey("ActiveProcess").GetValue("ActiveUser").ToString());
+                using (Microsoft.Win32.RegistryKey activeProcess = key.OpenSubKey("ActiveProcess"))
+                    steamId = Convert.ToInt32(activeProcess.GetValue("ActiveUser").ToString());
             }
             catch
             {
                 Log.update("! Error with loading steam ID");
             }
+            key?.Close();
             // Falls back to the last stored Steam user when the registry reports none or fails,
             // and stores any nonzero ID for next time.
             if (steamId == 0)
@@ -278,9 +280,9 @@ namespace TB_Client
                                             Thread.Sleep(2000);
                                             Log.update("New profile selected (" + gp.profile + ")");
                                             Log.update(" - " + gp.savePath);
-                                            // Publishes the shared gp object itself, so later
-                                            // passes change the published profile too.
-                                            Nastaveni.gp = gp;
+                                            // Publishes a copy, so a later pass that reads
+                                            // another profile into gp still sees the change.
+                                            Nastaveni.gp = new GameProfile { profile = gp.profile, profileHex = gp.profileHex, profilePath = gp.profilePath, savePath = gp.savePath };
                                         }
                                         break;
                                     }

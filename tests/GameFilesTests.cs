@@ -64,6 +64,12 @@ namespace TB_Client.Tests
             {
                 Ui.WaitUntil(() => Nastaveni.gp.profile == "Local", "profile published");
                 Assert.Equal(Nastaveni.homedirEts + "\\Euro Truck Simulator 2\\profiles\\4C6F63616C\\save\\", Nastaveni.gp.savePath);
+                GameProfile local = Nastaveni.gp;
+                Log("00:00:01.000 : New profile selected 'Second'",
+                    "00:00:02.000 : Loading save '/home/profiles/5365636F6E64/save/autosave'",
+                    "00:00:03.000 : Garage update finished.");
+                Ui.WaitUntil(() => Nastaveni.gp.profile == "Second" && Nastaveni.gp != local, "switched profile published");
+                Assert.Equal("Local", local.profile);
                 File.AppendAllText(GameLog, "00:00:09.000 : exit\r\n");
                 Ui.WaitUntil(() => Nastaveni.gp.profile == "", "profile left");
             }
@@ -191,6 +197,17 @@ namespace TB_Client.Tests
         {
             Assert.Equal(Tuple.Create("krone/coolliner/chassis", "acme"), new game_trailer_detect().FindDelivery(Save));
             Assert.Equal("krone_coolliner", new game_trailer_detectSAVE().FindDelivery(Save));
+
+            string laterCompany = Save.Replace("delivered_trailer: _nameless.t1\r\n}\r\n", "delivered_trailer: null\r\n}\r\ncompany : company.volatile.acme.brno {\r\n delivered_trailer: _nameless.t1\r\n}\r\n");
+            Assert.Equal(Tuple.Create("", ""), new game_trailer_detect().FindDelivery(laterCompany));
+            Assert.Equal("", new game_trailer_detectSAVE().FindDelivery(laterCompany));
+
+            string noAccessory = Save.Replace("vehicle_accessory : _nameless.a0 {", "vehicle_accessory : _nameless.a9 {");
+            Assert.Equal(Tuple.Create("", "acme"), new game_trailer_detect().FindDelivery(noAccessory));
+            Assert.Equal("", new game_trailer_detectSAVE().FindDelivery(noAccessory));
+
+            string ownPaint = Save.Replace("krone/company_paint_job/acme.sii", "krone/paint_job/default.sii");
+            Assert.Equal(Tuple.Create("krone/coolliner/chassis", ""), new game_trailer_detect().FindDelivery(ownPaint));
         }
 
         [Fact]
