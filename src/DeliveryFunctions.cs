@@ -180,6 +180,10 @@ namespace TB_Client
                     Log.update("  - " + ex.Message);
                     Console.WriteLine(" - " + ex.Message);
                 }
+                finally
+                {
+                    webClient.Dispose();
+                }
                 return;
             }));
             tr.Start();

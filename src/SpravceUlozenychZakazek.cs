@@ -11,6 +11,7 @@ namespace TB_Client
             Sifrovac s = new Sifrovac();
             DateTime today = DateTime.Today;
             RegistryKey mykey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\TalroDex");
+            mykey.Close();
             
 
             // načtu soubor a zjistím, jestli už je nějaká zakázka uložená.
@@ -87,11 +88,6 @@ namespace TB_Client
                 stareDataBase64 = sr.ReadToEnd();
             }
 			 System.Threading.Thread.Sleep(400);
-            // vymažu daný soubor
-            using (StreamWriter sw = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\SELREREX Client\\zasilky.txt"))
-            {
-                sw.Write("");
-            }
 			
 			
             bool naposled = true;
@@ -138,7 +134,7 @@ namespace TB_Client
                     z.naklad = reader.ReadLine();
                     z.naklad_origo = reader.ReadLine();
                     // Convert.ToInt32 returns 0 for a null line at end of input but throws on
-                    // non-numeric text, which ends loading with the file already emptied.
+                    // non-numeric text, which ends loading and leaves the file as it was.
                     z.zisk = Convert.ToInt32(reader.ReadLine());
                     z.vzdalenost = Convert.ToInt32(reader.ReadLine());
                     z.firmazacatek = reader.ReadLine();
@@ -183,17 +179,16 @@ namespace TB_Client
 
                     z.deliveryHash = reader.ReadLine();
 
-                    if (z.deliveryHash == "save")
+                    if (z.deliveryHash == "Save")
                     {
-                        // A lowercase "save" marker in the hash slot means another entry follows
-                        // without a token line, so the loop continues as if the next "Save" header
-                        // was already consumed.
+                        // A "Save" header in the hash slot means another entry follows without a
+                        // token line, so the loop continues with the next header already consumed.
                         radek = 1;
                     }
-                    else if (z.deliveryHash == "")
+                    else if (string.IsNullOrEmpty(z.deliveryHash))
                     {
-                        // An empty line after the scale means the file ended with this entry, so
-                        // the next pass stops the loop.
+                        // An empty line or the end of the text after the scale means the file
+                        // ended with this entry, so the next pass stops the loop.
                         radek = 2;
                     }
                     else
@@ -228,6 +223,12 @@ namespace TB_Client
                     System.Threading.Thread.Sleep(500);
                 }
            
+            }
+            // The file is emptied only once every entry was read, so a failure above keeps it.
+            // vymažu daný soubor
+            using (StreamWriter sw = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + "\\SELREREX Client\\zasilky.txt"))
+            {
+                sw.Write("");
             }
             
             

@@ -121,6 +121,8 @@ namespace TB_Client.Tests
                 about fresh = new logged().about;
                 Assert.Equal(new[] { "Bob" }, fresh.Controls.Cast<Control>().Single(c => c.Name == "panel1").Controls.OfType<LinkLabel>().Select(l => l.Text));
                 Assert.Equal(new[] { "9@Bob" }, Properties.Settings.Default.testers.Cast<string>());
+                fresh.loadTesters(new StringCollection());
+                Assert.Equal(new[] { "Bob" }, fresh.Controls.Cast<Control>().Single(c => c.Name == "panel1").Controls.OfType<LinkLabel>().Select(l => l.Text));
                 Ui.Form.jsonUser.testers.Clear();
 
                 about shown = Ui.Form.panelLogged.about;

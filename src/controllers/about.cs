@@ -27,7 +27,7 @@ namespace TB_Client.controllers
                 Properties.Settings.Default.Save();
             }
 
-            panelTesters.Controls.Clear();
+            panel1.Controls.Clear();
             int i = 0;
 
             LinkLabel temp;

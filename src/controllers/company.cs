@@ -26,7 +26,7 @@ namespace TB_Client.controllers
         }
 
         /// <summary>
-        /// This is async void and swallows all errors, so callers cannot await it or see a failure.
+        /// This is async void, so callers cannot await it; a failure is written to the log.
         /// The user data folder is under the temp path, named by Nastaveni.TBname.
         /// </summary>
         private async void sets()
@@ -41,8 +41,9 @@ namespace TB_Client.controllers
                 webViewCompany.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
                 webViewCompany.CoreWebView2.Settings.AreDevToolsEnabled = false;
             }
-            catch
+            catch (Exception ex)
             {
+                Log.update(" ! WebView2 not set up: " + ex.Message);
             }
         }
 
