@@ -440,6 +440,7 @@ namespace TB_Client
                 if (data.TrailerValues[i].LicensePlate != "")
                 {
                     pocet_nv++;
+                    nv_body = nv_body + Convert.ToInt32(Math.Floor(data.TrailerValues[i].DamageValues.Body * 100));
                     nv_chassis = nv_chassis + Convert.ToInt32(Math.Floor(data.TrailerValues[i].DamageValues.Chassis * 100));
                     nv_wheels = nv_wheels + Convert.ToInt32(Math.Floor(data.TrailerValues[i].DamageValues.Wheels * 100));
                 }
@@ -548,7 +549,7 @@ namespace TB_Client
                 using (var ts = new StreamReader(fs))
                 content = ts.ReadToEnd();
 
-                var warp = Regex.Match(content, @"warp ([1-99999999]+[.,]*)");
+                var warp = Regex.Match(content, @"warp (\d+[.,]?\d*)");
                 if (warp.Success)
                 {
                     if(Nastaveni.profil != "" && Nastaveni.hra != "nic")

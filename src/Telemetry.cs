@@ -148,7 +148,7 @@ namespace TB_Client
 
                             // This second wait check reads the previously stored frame in data,
                             // not the incoming _data.
-                            if (data.NavigationValues.NavigationDistance != 0 && actualDeliveryData.dataDecrypted.distanceFromNavigation < 0 && actualDeliveryData.dataDecrypted.market != "external_contracts" && actualDeliveryData.dataDecrypted.market != "external_market")
+                            if (data.NavigationValues.NavigationDistance == 0 && actualDeliveryData.dataDecrypted.distanceFromNavigation < 0 && actualDeliveryData.dataDecrypted.market != "external_contracts" && actualDeliveryData.dataDecrypted.market != "external_market")
                             {
                                 actualDeliveryData.dataDecrypted.distanceFromNavigation++;
                                 return;
@@ -1635,7 +1635,7 @@ namespace TB_Client
 
 
 
-            foreach (Event ev in actualDeliveryData.dataDecrypted.events)
+            foreach (Event ev in actDelData.dataDecrypted.events)
             {
                 if (ev.id == (int)_Event.FinishDelivery)
                 {

@@ -185,6 +185,11 @@ namespace TB_Client {
                     tel.vytvorTelemetrii(hra, profil);
                 }
 
+                // Unlike the fields above, the paused time is not guarded: a missing or
+                // non-numeric value throws and the outer empty catch drops the whole record. It is
+                // read before the file is opened, so the file never holds a partial record.
+                int pausedTime = Convert.ToInt32(data[60]);
+
                 bw = new BinaryWriter(new FileStream(fileAdress + nazev_souboru, FileMode.Append));
 
                 // Record layout, 22 bytes: float x, float y, short heading, short speed, short
@@ -196,11 +201,7 @@ namespace TB_Client {
                 bw.Write(speed);
                 bw.Write(damage);
                 bw.Write(bintime);
-                // Unlike the fields above, this conversion is not guarded: a missing or
-                // non-numeric value throws and the outer empty catch drops the whole record. When
-                // that happens the first 18 bytes have already been written, so the file is left
-                // holding a partial record.
-                bw.Write(Convert.ToInt32(data[60])); //paused time 
+                bw.Write(pausedTime); //paused time 
                
 
                 bw.Close();
@@ -223,7 +224,9 @@ namespace TB_Client {
                     
                 }
             }
-            catch { }
+            catch (Exception ex) {
+                Log.update(ex.Message);
+            }
 
         }
 
@@ -267,9 +270,9 @@ namespace TB_Client {
                 }
                 else {
                     Log.update("Tracker chyba s uploadem: " + db_id + ".bin : " + responseInString);
+                    Nastaveni.wc_upl_telemetry.UploadFileAsync(new Uri(urlClientFile + Nastaveni.verze + "/data_upload.php?hash=" + hash), fileAdress + "upload\\" + db_id + ".bin");
                 }
 
-                Nastaveni.wc_upl_telemetry.UploadFileAsync(new Uri(urlClientFile + Nastaveni.verze + "/data_upload.php?hash=" + hash), fileAdress + "upload\\" + db_id + ".bin");
                 Nastaveni.wc_upl_telemetry.Dispose();
                 return responseInString;
             }
