@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using TB_Client.classes2;
+using TB_Client.classes;
 using Xunit;
 
 namespace TB_Client.Tests

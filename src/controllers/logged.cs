@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using TB_Client.classes2;
+using TB_Client.classes;
 
 namespace TB_Client.controllers
 {

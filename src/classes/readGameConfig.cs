@@ -1,13 +1,7 @@
-using Newtonsoft.Json;
 using System;
 using System.IO;
-using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using static System.Windows.Forms.AxHost;
-using static TB_Client.Form1;
 
-
-namespace TB_Client.classes2
+namespace TB_Client.classes
 {
     /// <summary>
     /// Both checks read the whole game log of the selected game and scan it from the newest line
