@@ -91,7 +91,7 @@ namespace TB_Client
             Log.update("Found files for upload (" + filesDeliveriesUpload.Length + ")");
             // Nothing to upload: no thread is started.
             if (filesDeliveriesUpload.Length == 0) return;
-            Thread tr = new Thread((ThreadStart)(() =>
+            Thread tr = new Thread(() =>
             {
                 // Only the first file is handled per call; its name without extension must parse
                 // as an int or Convert.ToInt32 throws on this worker thread outside the try.
@@ -185,7 +185,7 @@ namespace TB_Client
                     webClient.Dispose();
                 }
                 return;
-            }));
+            });
             tr.Start();
         }
     }

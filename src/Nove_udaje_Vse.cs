@@ -1,22 +1,11 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.NetworkInformation;
-using System.Runtime.ExceptionServices;
-using System.Security.Permissions;
-using System.Text;
 using System.Threading;
-using System.Web;
-using System.Windows.Forms;
-using System.IO.Compression;
-using System.Management;
-using TB_Client;
 using System.Diagnostics;
 
 namespace TB_Client

@@ -1,16 +1,12 @@
-using Newtonsoft.Json;
 using SCSSdkClient;
 using SCSSdkClient.Object;
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Windows.Forms;
 using TB_Client.classes;
 
 namespace TB_Client

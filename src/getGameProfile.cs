@@ -1,9 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
 
 namespace TB_Client
 {

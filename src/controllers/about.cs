@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Drawing;
@@ -30,38 +29,36 @@ namespace TB_Client.controllers
             panel1.Controls.Clear();
             int i = 0;
 
-            LinkLabel temp;
-
             foreach (string row in Properties.Settings.Default.testers)
             {
                 // A row is "id@name": "7@Anna" gives the id "7" and the link text "Anna". The id
                 // is kept in AccessibleDescription for the profile URL.
                 var data = row.Split('@');
 
-                temp = new LinkLabel();
-                temp.ActiveLinkColor = System.Drawing.Color.FromArgb(((int)(((byte)(58)))), ((int)(((byte)(114)))), ((int)(((byte)(189)))));
-                temp.Anchor = (AnchorStyles.Top);
-                temp.AutoSize = true;
-                temp.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F);
-                temp.LinkBehavior = LinkBehavior.HoverUnderline;
-                temp.LinkColor = System.Drawing.SystemColors.ControlText;
-                temp.Location = new System.Drawing.Point(182, 20);
-                temp.Name = "lbl_profile_" + data[0];
-                temp.Size = new System.Drawing.Size(151, 30);
-                temp.TabIndex = 19;
-                temp.TabStop = true;
-                temp.VisitedLinkColor = System.Drawing.Color.FromArgb(((int)(((byte)(36)))), ((int)(((byte)(70)))), ((int)(((byte)(117)))));
-                temp.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.LinkClicked);
+                LinkLabel link = new LinkLabel();
+                link.ActiveLinkColor = Color.FromArgb(58, 114, 189);
+                link.Anchor = AnchorStyles.Top;
+                link.AutoSize = true;
+                link.Font = new Font("Microsoft Sans Serif", 9.75F);
+                link.LinkBehavior = LinkBehavior.HoverUnderline;
+                link.LinkColor = SystemColors.ControlText;
+                link.Location = new Point(182, 20);
+                link.Name = "lbl_profile_" + data[0];
+                link.Size = new Size(151, 30);
+                link.TabIndex = 19;
+                link.TabStop = true;
+                link.VisitedLinkColor = Color.FromArgb(36, 70, 117);
+                link.LinkClicked += new LinkLabelLinkClickedEventHandler(this.LinkClicked);
 
                 // Empty rows add no label and don't advance i, so the labels stack without gaps.
                 if (row.Length > 0)
                 {
-                    temp.AccessibleDescription = data[0];
-                    temp.Text = row.Replace(data[0] + "@", "");
-                    this.panel1.Controls.Add(temp);
+                    link.AccessibleDescription = data[0];
+                    link.Text = row.Replace(data[0] + "@", "");
+                    this.panel1.Controls.Add(link);
 
                     // Each label sits one label height below the previous one.
-                    temp.Location = new System.Drawing.Point(10, temp.Height * i);
+                    link.Location = new Point(10, link.Height * i);
 
                     i++;
                 }
@@ -79,7 +76,7 @@ namespace TB_Client.controllers
         private void LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             LinkLabel link = sender as LinkLabel;
-            Process.Start(TB_Client.Nastaveni.url + "/profile/" + link.AccessibleDescription);
+            Process.Start(Nastaveni.url + "/profile/" + link.AccessibleDescription);
         }
 
         private void lblVerze_MouseDown(object sender, MouseEventArgs e)

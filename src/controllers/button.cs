@@ -115,7 +115,7 @@ namespace TB_Client.controllers
             label.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
             label.BackColor = Color.Transparent;
             label.Cursor = Cursors.Hand;
-            label.Font = new Font("Microsoft Sans Serif", 11.25f, FontStyle.Regular, GraphicsUnit.Point, (byte)238);
+            label.Font = new Font("Microsoft Sans Serif", 11.25f, FontStyle.Regular, GraphicsUnit.Point, 238);
             label.ForeColor = Color.White;
             label.ImageAlign = ContentAlignment.MiddleLeft;
             label.Location = new Point(40, 0);
@@ -156,7 +156,7 @@ namespace TB_Client.controllers
             counter.MouseLeave += new EventHandler(button_MouseLeave);
             AutoScaleMode = AutoScaleMode.None;
             Controls.Add(alert);
-            Controls.Add((Control)counter);
+            Controls.Add(counter);
             Controls.Add(label);
             Controls.Add(picture);
             Margin = new Padding(0);

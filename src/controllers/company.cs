@@ -29,12 +29,12 @@ namespace TB_Client.controllers
         /// This is async void, so callers cannot await it; a failure is written to the log.
         /// The user data folder is under the temp path, named by Nastaveni.TBname.
         /// </summary>
-        private async void sets()
+        private async void setupWebView()
         {
             try
             {
-                string str = Path.GetTempPath() + Nastaveni.TBname;
-                CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync((string)null, str, (CoreWebView2EnvironmentOptions)null);
+                string userDataFolder = Path.GetTempPath() + Nastaveni.TBname;
+                CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, userDataFolder, null);
                 await webViewCompany.EnsureCoreWebView2Async(env);
                 // These settings can only be applied after EnsureCoreWebView2Async completes,
                 // because CoreWebView2 is null before then.
@@ -50,7 +50,7 @@ namespace TB_Client.controllers
         public void setLabels()
         {
             // This call is not awaited, so the texts below are set before WebView2 is ready.
-            this.sets();
+            this.setupWebView();
             this.lblLoading.Text = languages.stringy.nacitani;
             this.openProfile.Text = languages.stringy.open_profile;
             this.showOnaMapToolStripMenuItem.Text = languages.stringy.show_map;
@@ -93,52 +93,52 @@ namespace TB_Client.controllers
           object sender,
           CoreWebView2WebMessageReceivedEventArgs e)
         {
-            string b = e.TryGetWebMessageAsString();
+            string message = e.TryGetWebMessageAsString();
             // The checks run in order, so a message matching several prefixes takes the first
             // branch.
-            if (b.Contains("app:refresh"))
+            if (message.Contains("app:refresh"))
             {
                 webViewCompany.Visible = false;
             }
-            else if (b.Contains("app:finished"))
+            else if (message.Contains("app:finished"))
             {
                 webViewCompany.Visible = true;
             }
-            else if (b.Contains("app:reload"))
+            else if (message.Contains("app:reload"))
             {
                 webViewCompany.Visible = false;
                 webViewCompany.Reload();
             }
-            else if (b.Contains("app:url:"))
+            else if (message.Contains("app:url:"))
             {
                 // Replace strips every occurrence of the prefix, not only the leading one.
-                string url = b.Replace("app:url:", "");
+                string url = message.Replace("app:url:", "");
                 if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                     Process.Start(url);
             }
             else
             {
-                if (!b.Contains("app:user:"))
+                if (!message.Contains("app:user:"))
                     return;
                 // Expects "app:user:<id>:<game>". For example, "app:user:42:ets2" gives userId
                 // "42" and userMap "map/1". It needs at least four parts.
-                string[] strArray1 = b.Split(':');
+                string[] parts = message.Split(':');
                 // The item is reset to visible on each message and hidden again for unknown games.
                 this.showOnaMapToolStripMenuItem.Visible = true;
-                switch (strArray1[3])
+                switch (parts[3])
                 {
                     case "ets2":
-                        strArray1[3] = "map/1";
+                        parts[3] = "map/1";
                         break;
                     case "ats":
-                        strArray1[3] = "map/2";
+                        parts[3] = "map/2";
                         break;
                     default:
                         this.showOnaMapToolStripMenuItem.Visible = false;
                         break;
                 }
-                this.userId = strArray1[2];
-                this.userMap = strArray1[3];
+                this.userId = parts[2];
+                this.userMap = parts[3];
                 // The default context menus are disabled, so this menu opens at the cursor.
                 this.contextMenuProfile.Show(Cursor.Position);
             }
@@ -164,7 +164,7 @@ namespace TB_Client.controllers
             ((ISupportInitialize)this.webViewCompany).BeginInit();
             this.contextMenuProfile.SuspendLayout();
             this.SuspendLayout();
-            this.panelUsersBox.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left) | AnchorStyles.Right)));
+            this.panelUsersBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.panelUsersBox.BackColor = Color.White;
             this.panelUsersBox.BorderStyle = BorderStyle.FixedSingle;
             this.panelUsersBox.Controls.Add(this.webViewCompany);
@@ -176,7 +176,7 @@ namespace TB_Client.controllers
             this.panelUsersBox.TabIndex = 16;
             this.webViewCompany.AllowExternalDrop = false;
             this.webViewCompany.BackColor = Color.White;
-            this.webViewCompany.CreationProperties = (Microsoft.Web.WebView2.WinForms.CoreWebView2CreationProperties)null;
+            this.webViewCompany.CreationProperties = null;
             this.webViewCompany.DefaultBackgroundColor = Color.White;
             this.webViewCompany.Dock = DockStyle.Fill;
             this.webViewCompany.Location = new Point(0, 0);
@@ -188,9 +188,9 @@ namespace TB_Client.controllers
             this.webViewCompany.NavigationStarting += new EventHandler<CoreWebView2NavigationStartingEventArgs>(this.webViewCompany_NavigationStarting);
             this.webViewCompany.NavigationCompleted += new EventHandler<CoreWebView2NavigationCompletedEventArgs>(this.webViewCompany_NavigationCompleted);
             this.webViewCompany.WebMessageReceived += new EventHandler<CoreWebView2WebMessageReceivedEventArgs>(this.webViewCompany_WebMessageReceived);
-            this.lblLoading.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left) | AnchorStyles.Right)));
+            this.lblLoading.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.lblLoading.BackColor = Color.White;
-            this.lblLoading.Font = new Font("Microsoft Sans Serif", 12F, FontStyle.Regular, GraphicsUnit.Point, (byte)238);
+            this.lblLoading.Font = new Font("Microsoft Sans Serif", 12F, FontStyle.Regular, GraphicsUnit.Point, 238);
             this.lblLoading.Location = new Point(3, 3);
             this.lblLoading.Margin = new Padding(3);
             this.lblLoading.Name = "lblLoading";
@@ -201,24 +201,24 @@ namespace TB_Client.controllers
             this.contextMenuProfile.Font = new Font("Microsoft Sans Serif", 9.75F);
             this.contextMenuProfile.Items.AddRange(new ToolStripItem[2]
             {
-        (ToolStripItem) this.openProfile,
-        (ToolStripItem) this.showOnaMapToolStripMenuItem
+                this.openProfile,
+                this.showOnaMapToolStripMenuItem
             });
             this.contextMenuProfile.Name = "contextMenuProfile";
             this.contextMenuProfile.Size = new Size(156, 48);
-            this.openProfile.Image = (Image)Properties.Resources.user;
+            this.openProfile.Image = Properties.Resources.user;
             this.openProfile.Name = "openProfile";
             this.openProfile.Size = new Size(155, 22);
             this.openProfile.Text = "Open profile";
             this.openProfile.Click += new EventHandler(this.openProfile_Click);
-            this.showOnaMapToolStripMenuItem.Image = (Image)Properties.Resources.map;
+            this.showOnaMapToolStripMenuItem.Image = Properties.Resources.map;
             this.showOnaMapToolStripMenuItem.Name = "showOnaMapToolStripMenuItem";
             this.showOnaMapToolStripMenuItem.Size = new Size(155, 22);
             this.showOnaMapToolStripMenuItem.Text = "Show on map";
             this.showOnaMapToolStripMenuItem.Click += new EventHandler(this.showOnaMapToolStripMenuItem_Click);
             this.AutoScaleMode = AutoScaleMode.None;
             this.BackColor = Color.FromArgb(240, 240, 240);
-            this.Controls.Add((Control)this.panelUsersBox);
+            this.Controls.Add(this.panelUsersBox);
             this.Name = "company";
             this.Size = new Size(717, 324);
             this.panelUsersBox.ResumeLayout(false);

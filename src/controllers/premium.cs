@@ -37,7 +37,7 @@ namespace TB_Client.controllers
             // 
             this.btnPrem.Anchor = AnchorStyles.None;
             this.btnPrem.Cursor = Cursors.Hand;
-            this.btnPrem.Font = new Font("Microsoft Sans Serif", 20.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(238)));
+            this.btnPrem.Font = new Font("Microsoft Sans Serif", 20.25F, FontStyle.Regular, GraphicsUnit.Point, 238);
             this.btnPrem.ForeColor = Color.Black;
             this.btnPrem.Image = TB_Client.Properties.Resources.premium;
             this.btnPrem.ImageAlign = ContentAlignment.MiddleLeft;
