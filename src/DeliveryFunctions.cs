@@ -133,25 +133,25 @@ namespace TB_Client
                         {
                             Log.update("  - File is uploaded, delivery ID " + sendResponse.deliveryId);
                             Console.WriteLine("  - File is uploaded, delivery ID " + sendResponse.deliveryId);
-                            // Accepted duplicates get status 5 and new deliveries status 4; both
-                            // carry the server delivery id and the local file is deleted.
+                            // Both statuses carry the server delivery id, and the local file is
+                            // deleted.
                             if (sendResponse.duplicity)
                             {
-                                Globals.form.SetStatusDelivery(sendResponse.deliveryIdLocal, 5, sendResponse.deliveryId);
+                                Globals.form.SetStatusDelivery(sendResponse.deliveryIdLocal, (int)_StatusDelivery.AcceptedDuplicate, sendResponse.deliveryId);
                             }
                             else
                             {
-                                Globals.form.SetStatusDelivery(sendResponse.deliveryIdLocal, 4, sendResponse.deliveryId);
+                                Globals.form.SetStatusDelivery(sendResponse.deliveryIdLocal, (int)_StatusDelivery.Accepted, sendResponse.deliveryId);
                             }
                             Globals.form.setDrivenAccept(sendResponse.deliveryIdLocal, sendResponse.drivenAccept, sendResponse.game);
                             File.Delete(filesDeliveriesUpload[0]);
                         }
                         else
                         {
-                            // Rejected by the server: status 6, and the file is moved to the
+                            // Rejected by the server: Refused, and the file is moved to the
                             // errors folder, replacing any earlier file of the same name, so
                             // File.Move does not fail on an existing target.
-                            Globals.form.SetStatusDelivery(sendResponse.deliveryIdLocal, 6, 0);
+                            Globals.form.SetStatusDelivery(sendResponse.deliveryIdLocal, (int)_StatusDelivery.Refused, (int)_DeliveryReturnable.Default);
                             Log.update("  - File is uploaded, " + sendResponse.msg);
                             Console.WriteLine("  - File is uploaded, " + sendResponse.msg);
                             if (File.Exists(Nastaveni.folderErrors + Path.GetFileName(filesDeliveriesUpload[0]))) File.Delete(Nastaveni.folderErrors + Path.GetFileName(filesDeliveriesUpload[0]));
@@ -162,7 +162,7 @@ namespace TB_Client
                     {
                         // status false is treated like a rejection; deliveryIdLocal is read from
                         // the same reply, so a reply without it passes 0.
-                        Globals.form.SetStatusDelivery(sendResponse.deliveryIdLocal, 6, 0);
+                        Globals.form.SetStatusDelivery(sendResponse.deliveryIdLocal, (int)_StatusDelivery.Refused, (int)_DeliveryReturnable.Default);
                         Log.update(" ! Server not accept file.");
                         Log.update("  - " + response);
                         Console.WriteLine(" - " + response);

@@ -24,9 +24,6 @@ namespace TB_Client
         SpeedSuspiciousOverMax = 11
     }
 
-    /// <summary>
-    /// 4, 5 and 6 are the plain numbers that DeliveryFunctions.CheckUploadFolder passes.
-    /// </summary>
     enum _StatusDelivery
     {
         StartSavingFile = 1,

@@ -437,13 +437,13 @@ namespace TB_Client
         public string getGameVersion(int game, string path)
         {
             string verze = "";
-            // The stored versions apply for game 1 and 2 only and are kept only when reading the
-            // file fails.
-            if (game == 1 && Nastaveni.verzeEts != null)
+            // The stored versions apply for the two games only and are kept only when reading
+            // the file fails.
+            if (game == (int)_Game.Ets2 && Nastaveni.verzeEts != null)
             {
                 verze = Nastaveni.verzeEts;
             }
-            else if (game == 2 && Nastaveni.verzeAts != null)
+            else if (game == (int)_Game.Ats && Nastaveni.verzeAts != null)
             {
                 verze = Nastaveni.verzeAts;
             }

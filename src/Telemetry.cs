@@ -1236,7 +1236,7 @@ namespace TB_Client
             catch (Exception ex)
             {
                 Log.update("! Abnormal odometer value, delivery not continue");
-                Globals.form.SetStatusDelivery(0, (int)_StatusDelivery.NoProfile, 0);
+                Globals.form.SetStatusDelivery(0, (int)_StatusDelivery.NoProfile, (int)_DeliveryReturnable.Default);
                 actualDeliveryData = null;
                 return;
             }

@@ -62,10 +62,9 @@ namespace TB_Client
                 Properties.Settings.Default.cl_last_steam = steamId;
                 Properties.Settings.Default.Save();
             }
-            if (game == 1)
+            if (game == (int)_Game.Ets2)
             {
-                // Numbers 227300 and 270880 pick the Steam cloud folder for game 1 and game 2
-                // respectively.
+                // Numbers 227300 and 270880 pick the Steam cloud folder of each game.
                 localdir = Nastaveni.homedirEts + "\\Euro Truck Simulator 2\\profiles\\" + gp.profileHex + "\\save\\";
                 steamdir = steamdir + "\\userdata\\" + steamId.ToString() + "\\227300\\remote\\profiles\\" + gp.profileHex + "\\save\\";
             }
@@ -148,10 +147,10 @@ namespace TB_Client
                             // the log than "New profile selected".
                             if (gp.profileHex.Length > 0)
                             {
-                                var game = 1;
+                                var game = (int)_Game.Ets2;
                                 if (Nastaveni.hra == "ats")
                                 {
-                                    game = 2;
+                                    game = (int)_Game.Ats;
                                 }
                                 // A profile path shorter than six characters throws here.
                                 if (gp.profilePath.Substring(0, 6) == "/steam")
@@ -255,10 +254,10 @@ namespace TB_Client
                                 {
                                     if (gp.profileHex.Length > 0)
                                     {
-                                        var game = 1;
+                                        var game = (int)_Game.Ets2;
                                         if (Nastaveni.hra == "ats")
                                         {
-                                            game = 2;
+                                            game = (int)_Game.Ats;
                                         }
                                         if (gp.profilePath.Substring(0, 6) == "/steam")
                                         {
