@@ -42,7 +42,7 @@ namespace TB_Client
         /// Game time of the last tick above 5 km/h. Zero means no movement has been recorded since
         /// the last reset.
         /// </summary>
-        private uint dt = 0;
+        private uint lastMovingTime = 0;
 
         /// <summary>
         /// Subscribes all SDK events and reloads the delivery list. It then starts the process
@@ -288,22 +288,21 @@ namespace TB_Client
 
                             // Unix seconds in UTC. Convert.ToInt32 throws OverflowException once
                             // the seconds pass int.MaxValue.
-                            Event ev21 = new Event();
-                            ev21.id = (int)_Event.StartDelivery;
-                            ev21.timestamp = Convert.ToInt32((DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds);
-                            ev21.x = _data.TruckValues.Positioning.TruckPosition.Position.X;
+                            Event startEvent = new Event();
+                            startEvent.id = (int)_Event.StartDelivery;
+                            startEvent.timestamp = Convert.ToInt32((DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds);
+                            startEvent.x = _data.TruckValues.Positioning.TruckPosition.Position.X;
                             // The event stores the position's Z component in y. Every event and
                             // trace point in this class uses X and Z as its two coordinates.
-                            ev21.y = _data.TruckValues.Positioning.TruckPosition.Position.Z;
+                            startEvent.y = _data.TruckValues.Positioning.TruckPosition.Position.Z;
 
                             // The grid row is keyed by deliveryId, which is the file name stem of
                             // the job's .tb file.
                             Globals.form.SetInWork(actualDeliveryData.dataDecrypted.deliveryId, true);
                             Globals.form.SetPlannedNav(actualDeliveryData.dataDecrypted.deliveryId, actualDeliveryData.dataDecrypted.distanceFromNavigation);
 
-                            actualDeliveryData.dataDecrypted.events.Add(ev21);
-                            Server sv11 = new Server();
-                            sv11.getServerDate();
+                            actualDeliveryData.dataDecrypted.events.Add(startEvent);
+                            new Server().getServerDate();
                         }
                     }
                 }
@@ -317,7 +316,7 @@ namespace TB_Client
                 // processed.
                 data = _data;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any failure outside the inner try, including a null _data, ends with
                 // sdkTelemetry.resume().
@@ -375,11 +374,11 @@ namespace TB_Client
                         Log.update("  - Remove " + Path.GetFileNameWithoutExtension(file));
                         File.Delete(file);
                     }
-                    catch (Exception exxx)
+                    catch (Exception deleteError)
                     {
                         Log.update("   - Removing delivery file failed. Try to remove it manually.");
                         Log.update("Path: " + file);
-                        Log.update("Error: " + exxx.ToString());
+                        Log.update("Error: " + deleteError.ToString());
                     }
                 }
             }
@@ -439,7 +438,7 @@ namespace TB_Client
                 // stops the job from starting or resuming.
                 Convert.ToInt32(data.TruckValues.CurrentValues.DashboardValues.Odometer);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Log.update("! Telemetry job started event fired, but abnormal odometer value, delivery not start/continue");
                 return;
@@ -631,10 +630,9 @@ namespace TB_Client
                 catch { }
                 try
                 {
-                    Desifrator des = new Desifrator();
                     // desifruj returns -1 on failure. Any other value means the output file was
                     // written.
-                    int i = des.desifruj(autoSavePath, Nastaveni.documents + "game_start.sii");
+                    int i = new Desifrator().desifruj(autoSavePath, Nastaveni.documents + "game_start.sii");
                     if (i != -1)
                     {
                         Log.update("   - Decrypt start ok");
@@ -646,13 +644,11 @@ namespace TB_Client
                                 // The regex takes the first number on the line. For example,
                                 // "total_fuel_litres: 1234" gives 1234. A fractional match such as
                                 // "12.5" makes Convert.ToInt32 throw, and the outer catch logs it.
-                                int tmpValue = Convert.ToInt32(Regex.Match(readText[iRow], @"\d+\.*\d*").Value);
-                                actualDeliveryData.dataDecrypted.total_fuel_litres = tmpValue;
+                                actualDeliveryData.dataDecrypted.total_fuel_litres = Convert.ToInt32(Regex.Match(readText[iRow], @"\d+\.*\d*").Value);
                             }
                             else if (readText[iRow].Contains("total_fuel_price:"))
                             {
-                                int tmpValue = Convert.ToInt32(Regex.Match(readText[iRow], @"\d+\.*\d*").Value);
-                                actualDeliveryData.dataDecrypted.total_fuel_price = tmpValue;
+                                actualDeliveryData.dataDecrypted.total_fuel_price = Convert.ToInt32(Regex.Match(readText[iRow], @"\d+\.*\d*").Value);
                                 // Scanning stops at the price line. A litres line that comes after
                                 // the price is never read.
                                 break;
@@ -704,8 +700,7 @@ namespace TB_Client
                 File.Delete(Nastaveni.folderDeliveries + @"\" + actualDeliveryData.dataDecrypted.deliveryId + ".tb");
             }
 
-            classes.Server sv1 = new classes.Server();
-            sv1.cancelJob(actualDeliveryData.dataDecrypted.userId, actualDeliveryData.dataDecrypted.citySourceId,
+            new Server().cancelJob(actualDeliveryData.dataDecrypted.userId, actualDeliveryData.dataDecrypted.citySourceId,
                 actualDeliveryData.dataDecrypted.cityDestinationId, actualDeliveryData.dataDecrypted.companySourceId,
                 actualDeliveryData.dataDecrypted.companyDestinationId, actualDeliveryData.dataDecrypted.cargoId,
                 actualDeliveryData.truck.Id, actualDeliveryData.dataDecrypted.cargoMass);
@@ -778,12 +773,12 @@ namespace TB_Client
             }
 
             deliveredData.dataDecrypted.saveFile = Nastaveni.gp.savePath;
-            Event ev2 = new Event();
-            ev2.id = (int)_Event.FinishDelivery;
-            ev2.timestamp = Convert.ToInt32((DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds);
-            ev2.x = deliveredDataSCS.TruckValues.Positioning.TruckPosition.Position.X;
-            ev2.y = deliveredDataSCS.TruckValues.Positioning.TruckPosition.Position.Z;
-            deliveredData.dataDecrypted.events.Add(ev2);
+            Event finishEvent = new Event();
+            finishEvent.id = (int)_Event.FinishDelivery;
+            finishEvent.timestamp = Convert.ToInt32((DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds);
+            finishEvent.x = deliveredDataSCS.TruckValues.Positioning.TruckPosition.Position.X;
+            finishEvent.y = deliveredDataSCS.TruckValues.Positioning.TruckPosition.Position.Z;
+            deliveredData.dataDecrypted.events.Add(finishEvent);
 
             try
             {
@@ -864,8 +859,7 @@ namespace TB_Client
                 catch { }
                 try
                 {
-                    Desifrator des = new Desifrator();
-                    int i = des.desifruj(autoSavePath, Nastaveni.documents + "game_end.sii");
+                    int i = new Desifrator().desifruj(autoSavePath, Nastaveni.documents + "game_end.sii");
                     if (i != -1)
                     {
                         Log.update("   - Decrypt delivered ok");
@@ -874,13 +868,11 @@ namespace TB_Client
                         {
                             if (readText[iRow].Contains("total_fuel_litres:"))
                             {
-                                int tmpValue = Convert.ToInt32(Regex.Match(readText[iRow], @"\d+\.*\d*").Value);
-                                deliveredData.dataDecrypted.delivered.total_fuel_litres = tmpValue;
+                                deliveredData.dataDecrypted.delivered.total_fuel_litres = Convert.ToInt32(Regex.Match(readText[iRow], @"\d+\.*\d*").Value);
                             }
                             else if (readText[iRow].Contains("total_fuel_price:"))
                             {
-                                int tmpValue = Convert.ToInt32(Regex.Match(readText[iRow], @"\d+\.*\d*").Value);
-                                deliveredData.dataDecrypted.delivered.total_fuel_price = tmpValue;
+                                deliveredData.dataDecrypted.delivered.total_fuel_price = Convert.ToInt32(Regex.Match(readText[iRow], @"\d+\.*\d*").Value);
                             }
                             // Collects lines from a "delivery_log_entry :" line up to and
                             // including the first line containing "}". Each later entry clears the
@@ -1127,8 +1119,8 @@ namespace TB_Client
             }
             // Works on one snapshot of data, so all readings in this tick come from the same
             // frame.
-            SCSTelemetry data1 = data;
-            if (data1.Paused == false)
+            SCSTelemetry frame = data;
+            if (frame.Paused == false)
             {
                 // The multiplayer server is queried again only while its state is "-" or "err",
                 // and only when Nastaveni.spORmp is true.
@@ -1138,8 +1130,7 @@ namespace TB_Client
                     {
                         if (Nastaveni.spORmp == true)
                         {
-                            truckersMPserver tMP = new truckersMPserver();
-                            Nastaveni.serverConnected = tMP.checkServer();
+                            Nastaveni.serverConnected = new truckersMPserver().checkServer();
                         }
                     }
                 }
@@ -1170,7 +1161,7 @@ namespace TB_Client
                     {
                         Globals.form.panelLogged.admin.txtProfile.Text = Nastaveni.gp.profile;
                         Globals.form.panelLogged.admin.txtProfilePath.Text = Nastaveni.gp.savePath;
-                        if (data1.SpecialEventsValues.OnJob == true)
+                        if (frame.SpecialEventsValues.OnJob == true)
                         {
                             if (JobExist())
                             {
@@ -1178,7 +1169,7 @@ namespace TB_Client
                             }
                             else
                             {
-                                Log.update("- Delivery not started with client (" + data1.JobValues.CitySourceId + " > " + data1.JobValues.CityDestinationId + ")");
+                                Log.update("- Delivery not started with client (" + frame.JobValues.CitySourceId + " > " + frame.JobValues.CityDestinationId + ")");
                                 actualDeliveryData = null;
                             }
                         }
@@ -1222,7 +1213,7 @@ namespace TB_Client
                 }
             }
 
-            if (data1.Paused == true)
+            if (frame.Paused == true)
             {
                 return;
             }
@@ -1231,9 +1222,9 @@ namespace TB_Client
             {
                 // A NaN or out-of-range odometer makes Convert.ToInt32 throw. That stops tracking
                 // this job and sets NoProfile status.
-                Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Odometer);
+                Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Odometer);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Log.update("! Abnormal odometer value, delivery not continue");
                 Globals.form.SetStatusDelivery(0, (int)_StatusDelivery.NoProfile, (int)_DeliveryReturnable.Default);
@@ -1241,7 +1232,7 @@ namespace TB_Client
                 return;
             }
 
-            int speedKm = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
+            int speedKm = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
 
             // Nothing below is counted until TelemetryData has started the job.
             if (actDelData.dataDecrypted.remainingDeliveryTime == 0)
@@ -1294,7 +1285,7 @@ namespace TB_Client
 
             // With trailer 0 detached, no distance, fuel, speed, trace or save is recorded this
             // tick.
-            if (data1.TrailerValues[0].Attached == false)
+            if (frame.TrailerValues[0].Attached == false)
             {
                 return;
             }
@@ -1302,7 +1293,7 @@ namespace TB_Client
 
             // This becomes true as soon as any one wheel is on the ground.
             bool allWheelsOnGround = false;
-            foreach (bool wheelsOnGround in data1.TruckValues.CurrentValues.WheelsValues.OnGround)
+            foreach (bool wheelsOnGround in frame.TruckValues.CurrentValues.WheelsValues.OnGround)
             {
                 if (wheelsOnGround)
                 {
@@ -1314,60 +1305,60 @@ namespace TB_Client
 
             // A lower odometer, for example after loading an older save, resets the baseline and
             // the refuel baseline. That tick then adds 0 km.
-            if (data1.TruckValues.CurrentValues.DashboardValues.Odometer < actDelData.dataDecrypted.odometerLast)
+            if (frame.TruckValues.CurrentValues.DashboardValues.Odometer < actDelData.dataDecrypted.odometerLast)
             {
-                actDelData.dataDecrypted.odometerLast = data1.TruckValues.CurrentValues.DashboardValues.Odometer;
-                refuelAmount = data1.GamePlay.RefuelEvent.Amount;
+                actDelData.dataDecrypted.odometerLast = frame.TruckValues.CurrentValues.DashboardValues.Odometer;
+                refuelAmount = frame.GamePlay.RefuelEvent.Amount;
             }
             // A jump of more than 5 km in one tick is booked as driven without the client. For
             // example, last 1000 and now 1007 adds 7 to drivenKmWithoutCL and nothing to drivenKm.
-            if (data1.TruckValues.CurrentValues.DashboardValues.Odometer > actDelData.dataDecrypted.odometerLast + 5)
+            if (frame.TruckValues.CurrentValues.DashboardValues.Odometer > actDelData.dataDecrypted.odometerLast + 5)
             {
-                Log.update("  - Drive without Client: " + (data1.TruckValues.CurrentValues.DashboardValues.Odometer - actDelData.dataDecrypted.odometerLast));
-                actDelData.dataDecrypted.drivenKmWithoutCL += (data1.TruckValues.CurrentValues.DashboardValues.Odometer - actDelData.dataDecrypted.odometerLast);
+                Log.update("  - Drive without Client: " + (frame.TruckValues.CurrentValues.DashboardValues.Odometer - actDelData.dataDecrypted.odometerLast));
+                actDelData.dataDecrypted.drivenKmWithoutCL += (frame.TruckValues.CurrentValues.DashboardValues.Odometer - actDelData.dataDecrypted.odometerLast);
             }
-            else if ((allWheelsOnGround && Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Value) != 0) || actDelData.dataDecrypted.drivenKm == 0)
+            else if ((allWheelsOnGround && Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Value) != 0) || actDelData.dataDecrypted.drivenKm == 0)
             {
-                actDelData.dataDecrypted.drivenKm += (data1.TruckValues.CurrentValues.DashboardValues.Odometer - actDelData.dataDecrypted.odometerLast);
+                actDelData.dataDecrypted.drivenKm += (frame.TruckValues.CurrentValues.DashboardValues.Odometer - actDelData.dataDecrypted.odometerLast);
                 Nastaveni.drivenKm = actDelData.dataDecrypted.drivenKm;
             }
 
             // The baseline always advances, so distance skipped above is never counted later.
-            actDelData.dataDecrypted.odometerLast = data1.TruckValues.CurrentValues.DashboardValues.Odometer;
+            actDelData.dataDecrypted.odometerLast = frame.TruckValues.CurrentValues.DashboardValues.Odometer;
 
 
 
-            // dt holds the game time of the last tick above 5 km/h. If the game time has gone
-            // back, an older save was loaded, so both baselines reset.
-            if (dt > data1.CommonValues.GameTime.Value)
+            // lastMovingTime holds the game time of the last tick above 5 km/h. If the game time
+            // has gone back, an older save was loaded, so both baselines reset.
+            if (lastMovingTime > frame.CommonValues.GameTime.Value)
             {
-                refuelAmount = data1.GamePlay.RefuelEvent.Amount;
-                dt = 0;
+                refuelAmount = frame.GamePlay.RefuelEvent.Amount;
+                lastMovingTime = 0;
                 Globals.form.panelLogged.admin.txtConsole.Text = Globals.form.panelLogged.admin.txtConsole.Text + "! Loaded old save file" + Environment.NewLine;
             }
 
             // Moving faster than 5 km/h resets the refuel baseline. A change in the refuel amount
             // is therefore counted only after a stop that follows driving.
-            if (data1.TruckValues.CurrentValues.DashboardValues.Speed.Kph > 5)
+            if (frame.TruckValues.CurrentValues.DashboardValues.Speed.Kph > 5)
             {
-                refuelAmount = data1.GamePlay.RefuelEvent.Amount;
-                dt = data1.CommonValues.GameTime.Value;
+                refuelAmount = frame.GamePlay.RefuelEvent.Amount;
+                lastMovingTime = frame.CommonValues.GameTime.Value;
             }
 
 
             try
             {
                 // A refuel is counted when the amount differs from the baseline and is between 1
-                // and the tank capacity. It also needs dt set and game time to have moved on since
-                // the last movement.
-                if (dt > 0 && dt < data1.CommonValues.GameTime.Value && refuelAmount != data1.GamePlay.RefuelEvent.Amount && Convert.ToInt32(data1.GamePlay.RefuelEvent.Amount) > 0 && data1.GamePlay.RefuelEvent.Amount < data1.TruckValues.ConstantsValues.CapacityValues.Fuel)
+                // and the tank capacity. It also needs lastMovingTime set and game time to have
+                // moved on since the last movement.
+                if (lastMovingTime > 0 && lastMovingTime < frame.CommonValues.GameTime.Value && refuelAmount != frame.GamePlay.RefuelEvent.Amount && Convert.ToInt32(frame.GamePlay.RefuelEvent.Amount) > 0 && frame.GamePlay.RefuelEvent.Amount < frame.TruckValues.ConstantsValues.CapacityValues.Fuel)
                 {
-                    foreach (Event truck in actDelData.dataDecrypted.events)
+                    foreach (Event start in actDelData.dataDecrypted.events)
                     {
-                        if (truck.id == (int)_Event.StartDelivery)
+                        if (start.id == (int)_Event.StartDelivery)
                         {
-                            double X = truck.x - data1.TruckValues.Positioning.TruckPosition.Position.X;
-                            double Y = truck.y - data1.TruckValues.Positioning.TruckPosition.Position.Z;
+                            double X = start.x - frame.TruckValues.Positioning.TruckPosition.Position.X;
+                            double Y = start.y - frame.TruckValues.Positioning.TruckPosition.Position.Z;
                             // A refuel within 10 position units of the StartDelivery point is not
                             // added to fuelRefuel.
                             if (Math.Sqrt(X * X + Y * Y) <= 10)
@@ -1375,36 +1366,36 @@ namespace TB_Client
                                 break;
                             }
 
-                            actDelData.dataDecrypted.fuelRefuel += data1.GamePlay.RefuelEvent.Amount;
+                            actDelData.dataDecrypted.fuelRefuel += frame.GamePlay.RefuelEvent.Amount;
 
                             Event ev = new Event();
                             ev.id = (int)_Event.RefuelEvent;
                             ev.timestamp = Convert.ToInt32((DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds);
-                            ev.x = data1.TruckValues.Positioning.TruckPosition.Position.X;
-                            ev.y = data1.TruckValues.Positioning.TruckPosition.Position.Z;
-                            ev.amount = data1.GamePlay.RefuelEvent.Amount;
+                            ev.x = frame.TruckValues.Positioning.TruckPosition.Position.X;
+                            ev.y = frame.TruckValues.Positioning.TruckPosition.Position.Z;
+                            ev.amount = frame.GamePlay.RefuelEvent.Amount;
                             actDelData.dataDecrypted.events.Add(ev);
 
-                            Globals.form.panelLogged.admin.txtConsole.Text = Globals.form.panelLogged.admin.txtConsole.Text + "  - Refuel " + data1.GamePlay.RefuelEvent.Amount + Environment.NewLine;
+                            Globals.form.panelLogged.admin.txtConsole.Text = Globals.form.panelLogged.admin.txtConsole.Text + "  - Refuel " + frame.GamePlay.RefuelEvent.Amount + Environment.NewLine;
                             break;
                         }
                     }
 
                     // The baseline is updated whether or not the refuel was counted, so the same
                     // amount is not checked again.
-                    refuelAmount = data1.GamePlay.RefuelEvent.Amount;
+                    refuelAmount = frame.GamePlay.RefuelEvent.Amount;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
 
             // Only drops in fuel are added to fuelUsed. For example, 300.0 then 298.5 adds 1.5. A
             // rise from refuelling adds nothing.
-            if (fuelUsedLast != 0 && data1.TruckValues.CurrentValues.DashboardValues.FuelValue.Amount < fuelUsedLast)
+            if (fuelUsedLast != 0 && frame.TruckValues.CurrentValues.DashboardValues.FuelValue.Amount < fuelUsedLast)
             {
-                actDelData.dataDecrypted.fuelUsed += (fuelUsedLast - data1.TruckValues.CurrentValues.DashboardValues.FuelValue.Amount);
+                actDelData.dataDecrypted.fuelUsed += (fuelUsedLast - frame.TruckValues.CurrentValues.DashboardValues.FuelValue.Amount);
             }
 
 
@@ -1412,53 +1403,53 @@ namespace TB_Client
             // used as the next baseline.
             try
             {
-                Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.FuelValue.Amount);
-                fuelUsedLast = data1.TruckValues.CurrentValues.DashboardValues.FuelValue.Amount;
+                Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.FuelValue.Amount);
+                fuelUsedLast = frame.TruckValues.CurrentValues.DashboardValues.FuelValue.Amount;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                fuelUsedLast = data1.TruckValues.ConstantsValues.CapacityValues.Fuel;
+                fuelUsedLast = frame.TruckValues.ConstantsValues.CapacityValues.Fuel;
             }
 
             // Keeps the highest time scale seen during the job.
-            if (actDelData.dataDecrypted.scale < data1.CommonValues.Scale)
+            if (actDelData.dataDecrypted.scale < frame.CommonValues.Scale)
             {
-                actDelData.dataDecrypted.scale = data1.CommonValues.Scale;
+                actDelData.dataDecrypted.scale = frame.CommonValues.Scale;
             }
 
             // The scale is compared after rounding to 2 places, away from zero. For example,
             // 15.555 rounds to 15.56. Every tick at the listed scale adds 1 to session.
-            if ((Nastaveni.hra == "ets" && Math.Round(data1.CommonValues.Scale, 2, MidpointRounding.AwayFromZero) == 15.56) ||
-                (Nastaveni.hra == "ats" && Math.Round(data1.CommonValues.Scale, 2, MidpointRounding.AwayFromZero) == 16.35))
+            if ((Nastaveni.hra == "ets" && Math.Round(frame.CommonValues.Scale, 2, MidpointRounding.AwayFromZero) == 15.56) ||
+                (Nastaveni.hra == "ats" && Math.Round(frame.CommonValues.Scale, 2, MidpointRounding.AwayFromZero) == 16.35))
             {
                 actDelData.dataDecrypted.session++;
             }
 
             // clean turns false once and stays false. Only the first violation creates an event.
             // Speed limits of 4 or less are ignored.
-            if ((actDelData.dataDecrypted.clean == true && data1.NavigationValues.SpeedLimit.Value > 4 && data1.TruckValues.CurrentValues.DashboardValues.Speed.Value > data1.NavigationValues.SpeedLimit.Value) & allWheelsOnGround)
+            if ((actDelData.dataDecrypted.clean == true && frame.NavigationValues.SpeedLimit.Value > 4 && frame.TruckValues.CurrentValues.DashboardValues.Speed.Value > frame.NavigationValues.SpeedLimit.Value) & allWheelsOnGround)
             {
                 Log.update("  - Violated maximum allowed speed");
                 actDelData.dataDecrypted.clean = false;
                 Event ev = new Event();
                 ev.id = (int)_Event.SpeedViolation;
                 ev.timestamp = Convert.ToInt32((DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds);
-                ev.x = data1.TruckValues.Positioning.TruckPosition.Position.X;
-                ev.y = data1.TruckValues.Positioning.TruckPosition.Position.Z;
-                ev.amount = data1.NavigationValues.SpeedLimit.Kph;
-                ev.speedValue = data1.TruckValues.CurrentValues.DashboardValues.Speed.Value;
-                ev.speedKph = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
-                ev.speedMph = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Mph);
+                ev.x = frame.TruckValues.Positioning.TruckPosition.Position.X;
+                ev.y = frame.TruckValues.Positioning.TruckPosition.Position.Z;
+                ev.amount = frame.NavigationValues.SpeedLimit.Kph;
+                ev.speedValue = frame.TruckValues.CurrentValues.DashboardValues.Speed.Value;
+                ev.speedKph = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
+                ev.speedMph = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Mph);
                 actDelData.dataDecrypted.events.Add(ev);
             }
 
             // Remaining navigation distance, stored as reported.
-            actDelData.dataDecrypted.remains = data1.NavigationValues.NavigationDistance;
-            if (actDelData.dataDecrypted.maxSpeedValue < data1.TruckValues.CurrentValues.DashboardValues.Speed.Value && allWheelsOnGround)
+            actDelData.dataDecrypted.remains = frame.NavigationValues.NavigationDistance;
+            if (actDelData.dataDecrypted.maxSpeedValue < frame.TruckValues.CurrentValues.DashboardValues.Speed.Value && allWheelsOnGround)
             {
-                actDelData.dataDecrypted.maxSpeedValue = data1.TruckValues.CurrentValues.DashboardValues.Speed.Value;
-                actDelData.dataDecrypted.maxSpeedKph = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
-                actDelData.dataDecrypted.maxSpeedMph = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Mph);
+                actDelData.dataDecrypted.maxSpeedValue = frame.TruckValues.CurrentValues.DashboardValues.Speed.Value;
+                actDelData.dataDecrypted.maxSpeedKph = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
+                actDelData.dataDecrypted.maxSpeedMph = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Mph);
                 Globals.form.panelLogged.admin.lblMaxValue.Text = actDelData.dataDecrypted.maxSpeedValue.ToString();
                 Globals.form.panelLogged.admin.lblMaxKph.Text = actDelData.dataDecrypted.maxSpeedKph.ToString();
                 Globals.form.panelLogged.admin.lblMaxMph.Text = actDelData.dataDecrypted.maxSpeedMph.ToString();
@@ -1484,12 +1475,12 @@ namespace TB_Client
                     Event ev = new Event();
                     ev.id = (int)_Event.SpeedSuspiciousOver180;
                     ev.timestamp = Convert.ToInt32((DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds);
-                    ev.x = data1.TruckValues.Positioning.TruckPosition.Position.X;
-                    ev.y = data1.TruckValues.Positioning.TruckPosition.Position.Z;
-                    ev.amount = data1.NavigationValues.SpeedLimit.Kph;
-                    ev.speedValue = data1.TruckValues.CurrentValues.DashboardValues.Speed.Value;
-                    ev.speedKph = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
-                    ev.speedMph = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Mph);
+                    ev.x = frame.TruckValues.Positioning.TruckPosition.Position.X;
+                    ev.y = frame.TruckValues.Positioning.TruckPosition.Position.Z;
+                    ev.amount = frame.NavigationValues.SpeedLimit.Kph;
+                    ev.speedValue = frame.TruckValues.CurrentValues.DashboardValues.Speed.Value;
+                    ev.speedKph = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
+                    ev.speedMph = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Mph);
                     actDelData.dataDecrypted.events.Add(ev);
                 }
             }
@@ -1511,12 +1502,12 @@ namespace TB_Client
                     Event ev = new Event();
                     ev.id = (int)_Event.SpeedSuspiciousOverMax;
                     ev.timestamp = Convert.ToInt32((DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds);
-                    ev.x = data1.TruckValues.Positioning.TruckPosition.Position.X;
-                    ev.y = data1.TruckValues.Positioning.TruckPosition.Position.Z;
-                    ev.amount = data1.NavigationValues.SpeedLimit.Kph;
-                    ev.speedValue = data1.TruckValues.CurrentValues.DashboardValues.Speed.Value;
-                    ev.speedKph = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
-                    ev.speedMph = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Mph);
+                    ev.x = frame.TruckValues.Positioning.TruckPosition.Position.X;
+                    ev.y = frame.TruckValues.Positioning.TruckPosition.Position.Z;
+                    ev.amount = frame.NavigationValues.SpeedLimit.Kph;
+                    ev.speedValue = frame.TruckValues.CurrentValues.DashboardValues.Speed.Value;
+                    ev.speedKph = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
+                    ev.speedMph = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Mph);
                     actDelData.dataDecrypted.events.Add(ev);
                 }
             }
@@ -1533,18 +1524,18 @@ namespace TB_Client
 
             // Cargo damage keeps its highest whole percent, rounded down, so repairs never lower
             // it.
-            int cargoDamagePercentage = Convert.ToInt32(Math.Floor(data1.JobValues.CargoValues.CargoDamage * 100));
+            int cargoDamagePercentage = Convert.ToInt32(Math.Floor(frame.JobValues.CargoValues.CargoDamage * 100));
             if (actDelData.dataDecrypted.cargoDamage < cargoDamagePercentage)
             {
                 actDelData.dataDecrypted.cargoDamage = cargoDamagePercentage;
             }
 
             Trace t = new Trace();
-            t.x = data1.TruckValues.Positioning.TruckPosition.Position.X;
-            t.y = data1.TruckValues.Positioning.TruckPosition.Position.Z;
+            t.x = frame.TruckValues.Positioning.TruckPosition.Position.X;
+            t.y = frame.TruckValues.Positioning.TruckPosition.Position.Z;
             // The heading is stored times 100 as an int. For example, 0.2547 becomes 25.
-            t.r = Convert.ToInt32(data1.TruckValues.Positioning.TruckPosition.Orientation.Heading*100);
-            t.s = Convert.ToInt32(data1.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
+            t.r = Convert.ToInt32(frame.TruckValues.Positioning.TruckPosition.Orientation.Heading*100);
+            t.s = Convert.ToInt32(frame.TruckValues.CurrentValues.DashboardValues.Speed.Kph);
             if (allWheelsOnGround == false)
             {
                 // A speed of -999 marks a trace point taken with no wheel on the ground.
@@ -1560,73 +1551,73 @@ namespace TB_Client
 
             //############
             if (actDelData.truck.Id == null || actDelData.truck.Id == "")
-                actDelData.truck.Id = data1.TruckValues.ConstantsValues.Id;
+                actDelData.truck.Id = frame.TruckValues.ConstantsValues.Id;
 
             if (actDelData.truck.BrandId == null || actDelData.truck.BrandId == "")
-                actDelData.truck.BrandId = data1.TruckValues.ConstantsValues.BrandId;
+                actDelData.truck.BrandId = frame.TruckValues.ConstantsValues.BrandId;
 
             if (actDelData.truck.Brand == null || actDelData.truck.Brand == "")
-                actDelData.truck.Brand = data1.TruckValues.ConstantsValues.Brand;
+                actDelData.truck.Brand = frame.TruckValues.ConstantsValues.Brand;
 
             if (actDelData.truck.Name == null || actDelData.truck.Name == "")
-                actDelData.truck.Name = data1.TruckValues.ConstantsValues.Name;
+                actDelData.truck.Name = frame.TruckValues.ConstantsValues.Name;
 
             if (actDelData.truck.LicensePlate == null || actDelData.truck.LicensePlate == "")
-                actDelData.truck.LicensePlate = data1.TruckValues.ConstantsValues.LicensePlate;
+                actDelData.truck.LicensePlate = frame.TruckValues.ConstantsValues.LicensePlate;
 
             if (actDelData.truck.LicensePlateCountry == null || actDelData.truck.LicensePlateCountry == "")
-                actDelData.truck.LicensePlateCountry = data1.TruckValues.ConstantsValues.LicensePlateCountry;
+                actDelData.truck.LicensePlateCountry = frame.TruckValues.ConstantsValues.LicensePlateCountry;
 
             if (actDelData.truck.LicensePlateCountryId == null || actDelData.truck.LicensePlateCountryId == "")
-                actDelData.truck.LicensePlateCountryId = data1.TruckValues.ConstantsValues.LicensePlateCountryId;
+                actDelData.truck.LicensePlateCountryId = frame.TruckValues.ConstantsValues.LicensePlateCountryId;
 
             if (actDelData.dataDecrypted.citySource == null || actDelData.dataDecrypted.citySource == "")
-                actDelData.dataDecrypted.citySource = data1.JobValues.CitySource;
+                actDelData.dataDecrypted.citySource = frame.JobValues.CitySource;
 
             if (actDelData.dataDecrypted.citySourceId == null || actDelData.dataDecrypted.citySourceId == "")
-                actDelData.dataDecrypted.citySourceId = data1.JobValues.CitySourceId;
+                actDelData.dataDecrypted.citySourceId = frame.JobValues.CitySourceId;
 
             if (actDelData.dataDecrypted.companySource == null || actDelData.dataDecrypted.companySource == "")
-                actDelData.dataDecrypted.companySource = data1.JobValues.CompanySource;
+                actDelData.dataDecrypted.companySource = frame.JobValues.CompanySource;
 
             if (actDelData.dataDecrypted.companySourceId == null || actDelData.dataDecrypted.companySourceId == "")
-                actDelData.dataDecrypted.companySourceId = data1.JobValues.CompanySourceId;
+                actDelData.dataDecrypted.companySourceId = frame.JobValues.CompanySourceId;
 
             if (actDelData.dataDecrypted.cityDestination == null || actDelData.dataDecrypted.cityDestination == "")
-                actDelData.dataDecrypted.cityDestination = data1.JobValues.CityDestination;
+                actDelData.dataDecrypted.cityDestination = frame.JobValues.CityDestination;
 
             if (actDelData.dataDecrypted.cityDestinationId == null || actDelData.dataDecrypted.cityDestinationId == "")
-                actDelData.dataDecrypted.cityDestinationId = data1.JobValues.CityDestinationId;
+                actDelData.dataDecrypted.cityDestinationId = frame.JobValues.CityDestinationId;
 
             if (actDelData.dataDecrypted.companyDestination == null || actDelData.dataDecrypted.companyDestination == "")
-                actDelData.dataDecrypted.companyDestination = data1.JobValues.CompanyDestination;
+                actDelData.dataDecrypted.companyDestination = frame.JobValues.CompanyDestination;
 
             if (actDelData.dataDecrypted.companyDestinationId == null || actDelData.dataDecrypted.companyDestinationId == "")
-                actDelData.dataDecrypted.companyDestinationId = data1.JobValues.CompanyDestinationId;
+                actDelData.dataDecrypted.companyDestinationId = frame.JobValues.CompanyDestinationId;
 
             if (actDelData.dataDecrypted.cargo == null || actDelData.dataDecrypted.cargo == "")
-                actDelData.dataDecrypted.cargo = data1.JobValues.CargoValues.Name;
+                actDelData.dataDecrypted.cargo = frame.JobValues.CargoValues.Name;
 
             if (actDelData.dataDecrypted.cargoId == null || actDelData.dataDecrypted.cargoId == "")
-                actDelData.dataDecrypted.cargoId = data1.JobValues.CargoValues.Id;
+                actDelData.dataDecrypted.cargoId = frame.JobValues.CargoValues.Id;
 
             if (actDelData.dataDecrypted.market == null || actDelData.dataDecrypted.market == "")
-                actDelData.dataDecrypted.market = data1.JobValues.Market.ToString();
+                actDelData.dataDecrypted.market = frame.JobValues.Market.ToString();
 
             if (actDelData.delivery.cargo == null || actDelData.delivery.cargo == "")
-                actDelData.delivery.cargo = data1.JobValues.CargoValues.Name;
+                actDelData.delivery.cargo = frame.JobValues.CargoValues.Name;
 
             if (actDelData.delivery.citySource == null || actDelData.delivery.citySource == "")
-                actDelData.delivery.citySource = data1.JobValues.CitySource;
+                actDelData.delivery.citySource = frame.JobValues.CitySource;
 
             if (actDelData.delivery.companySource == null || actDelData.delivery.companySource == "")
-                actDelData.delivery.companySource = data1.JobValues.CompanySource;
+                actDelData.delivery.companySource = frame.JobValues.CompanySource;
 
             if (actDelData.delivery.cityDestination == null || actDelData.delivery.cityDestination == "")
-                actDelData.delivery.cityDestination = data1.JobValues.CityDestination;
+                actDelData.delivery.cityDestination = frame.JobValues.CityDestination;
 
             if (actDelData.delivery.companyDestination == null || actDelData.delivery.companyDestination == "")
-                actDelData.delivery.companyDestination = data1.JobValues.CompanyDestination;
+                actDelData.delivery.companyDestination = frame.JobValues.CompanyDestination;
             //#############
 
 
