@@ -99,13 +99,13 @@ namespace TB_Client
                 // A file whose id is already in the set is skipped so two threads never upload the
                 // same record; the id is added before the request starts and is never removed
                 // here.
-                if (Nastaveni.uplaoded.Contains(fileId))
+                if (Nastaveni.uploaded.Contains(fileId))
                 {
                     Log.update(" - Still uploading file " + fileId);
                     return;
                 }
                 Log.update(" - Try upload file " + fileId + " (" + new FileInfo(filesDeliveriesUpload[0]).Length + ")");
-                Nastaveni.uplaoded.Add(fileId);
+                Nastaveni.uploaded.Add(fileId);
                 NameValueCollection post = new NameValueCollection();
                 post.Add("userId", Nastaveni.userId.ToString());
                 WebClient webClient = new WebClient();
@@ -118,7 +118,7 @@ namespace TB_Client
                 {
                     // Blocking upload of the whole file; any network or HTTP error lands in the
                     // catch below, which leaves the file in the upload folder and its id in
-                    // Nastaveni.uplaoded, so it is not retried by this path until that set is
+                    // Nastaveni.uploaded, so it is not retried by this path until that set is
                     // cleared.
                     byte[] responseArray = webClient.UploadFile(Nastaveni.url_php + Nastaveni.verze + "/delivery", "POST", filesDeliveriesUpload[0]);
                     string response = Encoding.UTF8.GetString(responseArray);

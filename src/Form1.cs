@@ -28,7 +28,7 @@ namespace TB_Client
         /// <summary>
         /// The side menu's hover and highlight colour.
         /// </summary>
-        public Color def_b_d = Color.FromArgb(58, 114, 189);
+        public Color menuHighlight = Color.FromArgb(58, 114, 189);
         /// <summary>
         /// The .tb files of the deliveries folder, as LoadDeliveriesFiles last listed them.
         /// </summary>

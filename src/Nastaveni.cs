@@ -54,7 +54,7 @@ namespace TB_Client
         public static CheckProcess commandForbidden;
         public static List<CheckProcess> listProcesses = new List<CheckProcess>();
         public static List<int> delivering = new List<int>();
-        public static List<int> uplaoded = new List<int>();
+        public static List<int> uploaded = new List<int>();
         /// <summary>
         /// The service's time in Unix seconds, 0 while unknown.
         /// </summary>

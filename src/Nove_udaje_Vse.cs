@@ -73,7 +73,7 @@ namespace TB_Client
                         // input is copied to keep output_file present.
                         if (output.Contains("Data contain a plain-text SII"))
                         {
-                            System.IO.File.Copy(input_file, output_file, true);
+                            File.Copy(input_file, output_file, true);
                         }
                         // Takes the number between the parentheses after "Result:". Output without
                         // that text throws here and lands in the catch, which reports -1.
@@ -106,7 +106,7 @@ namespace TB_Client
                     p.Dispose();
                     if (output.Contains("Data contain a plain-text SII"))
                     {
-                        System.IO.File.Copy(input_file, output_file, true);
+                        File.Copy(input_file, output_file, true);
                     }
                     string[] navratovaHodnota = System.Text.RegularExpressions.Regex.Split(output, "Result:")[1].Split('(')[1].Split(')');
                     obsahSavu = 0;
@@ -126,7 +126,7 @@ namespace TB_Client
                 try
                 {
                     // A failed copy returns -1, as a failed decryption does.
-                    System.IO.File.Copy(input_file, output_file, true);
+                    File.Copy(input_file, output_file, true);
                 }
                 catch
                 {
@@ -150,8 +150,7 @@ namespace TB_Client
             // get_dlc returns before any of it finishes.
             new Thread(() =>
             {
-                RegistryKey rk = Registry.CurrentUser;
-                rk = rk.OpenSubKey("SOFTWARE\\Valve\\Steam\\Apps", false);
+                RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Valve\\Steam\\Apps", false);
                 try
                 {
                     // OpenSubKey returns null when the key is absent, so this call serves as the
@@ -164,21 +163,21 @@ namespace TB_Client
                     return;
                 }
                 List<int> dlc_vypis = new List<int>();
-                foreach (string kljic in rk.GetSubKeyNames())
+                foreach (string subKeyName in rk.GetSubKeyNames())
                 {
                     // A subkey counts only when its Installed value is exactly "1".
-                    using (RegistryKey rk2 = rk.OpenSubKey(kljic))
+                    using (RegistryKey rk2 = rk.OpenSubKey(subKeyName))
                     if ((Convert.ToBoolean(rk2.GetValue("Installed")) == true) && (rk2.GetValue("Installed").ToString() == "1"))
                     {
                         // Subkey names are parsed as integers; a non-numeric name throws on this
                         // thread.
-                        if (dlcs_ets.Contains(Convert.ToInt32(kljic)))
+                        if (dlcs_ets.Contains(Convert.ToInt32(subKeyName)))
                         {
-                            dlc_vypis.Add(Convert.ToInt32(kljic));
+                            dlc_vypis.Add(Convert.ToInt32(subKeyName));
                         }
-                        if (dlcs_ats.Contains(Convert.ToInt32(kljic)))
+                        if (dlcs_ats.Contains(Convert.ToInt32(subKeyName)))
                         {
-                            dlc_vypis.Add(Convert.ToInt32(kljic));
+                            dlc_vypis.Add(Convert.ToInt32(subKeyName));
                         }
                     }
                 }
@@ -210,11 +209,11 @@ namespace TB_Client
 
                 // Each list is compared by the hash of its joined digits, so order matters; [1,23]
                 // and [12,3] both join to "123" and look equal.
-                int a = String.Join("", dlc_ets_vypis.ToArray()).GetHashCode();
-                int b = String.Join("", dlc_ets.ToArray()).GetHashCode();
-                int c = String.Join("", dlc_ats_vypis.ToArray()).GetHashCode();
-                int d = String.Join("", dlc_ats.ToArray()).GetHashCode();
-                if (a == b)
+                int foundEts = String.Join("", dlc_ets_vypis.ToArray()).GetHashCode();
+                int userEts = String.Join("", dlc_ets.ToArray()).GetHashCode();
+                int foundAts = String.Join("", dlc_ats_vypis.ToArray()).GetHashCode();
+                int userAts = String.Join("", dlc_ats.ToArray()).GetHashCode();
+                if (foundEts == userEts)
                 {
                     Log.update(" - Is actual (ets)");
                 }
@@ -222,7 +221,7 @@ namespace TB_Client
                 {
                     Log.update(" - Not actual (ets)");
                 }
-                if (c == d)
+                if (foundAts == userAts)
                 {
                     Log.update(" - Is actual (ats)"); 
                 }
@@ -230,7 +229,7 @@ namespace TB_Client
                 {
                     Log.update(" - Not actual (ats)");
                 }
-                if ((a != b) || (c != d))
+                if ((foundEts != userEts) || (foundAts != userAts))
                 {
                     Log.update("  - Try update");
                     try
@@ -241,9 +240,9 @@ namespace TB_Client
                         Nastaveni.wc_login.QueryString.Add("id", Nastaveni.userId.ToString());
                         Nastaveni.wc_login.QueryString.Add("dlc_ets", JsonConvert.SerializeObject(dlc_ets_vypis));
                         Nastaveni.wc_login.QueryString.Add("dlc_ats", JsonConvert.SerializeObject(dlc_ats_vypis));
-                        WebHeaderCollection headeri2 = new WebHeaderCollection();
-                        headeri2[HttpRequestHeader.UserAgent] = "TalroDexClient/" + Nastaveni.verze;
-                        Nastaveni.wc_login.Headers = headeri2;
+                        WebHeaderCollection headers = new WebHeaderCollection();
+                        headers[HttpRequestHeader.UserAgent] = "TalroDexClient/" + Nastaveni.verze;
+                        Nastaveni.wc_login.Headers = headers;
                         // The target URL includes the client version, as does the User-Agent.
                         byte[] responseArray = Nastaveni.wc_login.UploadValues(Nastaveni.url_php + Nastaveni.verze + "/dlc", "POST", Nastaveni.wc_login.QueryString);
                         string data = System.Text.Encoding.UTF8.GetString(responseArray);
@@ -449,7 +448,7 @@ namespace TB_Client
             }
             try
             {
-                verze = System.Diagnostics.FileVersionInfo.GetVersionInfo(path).ProductVersion;
+                verze = FileVersionInfo.GetVersionInfo(path).ProductVersion;
                 Log.update(" - Game version " + verze);
             }
             catch

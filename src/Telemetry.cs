@@ -1516,7 +1516,7 @@ namespace TB_Client
 
 
             Globals.form.panelLogged.admin.lblDriven.Text = actDelData.dataDecrypted.drivenKm.ToString();
-            Globals.form.panelLogged.admin.lblCompused.Text = actDelData.dataDecrypted.fuelUsed.ToString();
+            Globals.form.panelLogged.admin.lblConsumption.Text = actDelData.dataDecrypted.fuelUsed.ToString();
 
 
 

@@ -12,7 +12,7 @@ namespace TB_Client
 
         public string accessories_back(string _nameless)
         {
-            string returnde = null;
+            string accessory = null;
             for (int i = 0; i < result.Count(); i++)
             {
                 if (result[i].Contains("vehicle_accessory : " + _nameless + " {"))
@@ -21,22 +21,22 @@ namespace TB_Client
                     {
                         if (result[j].Contains("_jeep"))
                         {
-                            returnde = "jeep";
+                            accessory = "jeep";
                             break;
                         }
                         if (result[j].Contains("box_wabash"))
                         {
-                            returnde = "wabash";
+                            accessory = "wabash";
                             break;
                         }
                         if (result[j].Contains("convertor_dolly"))
                         {
-                            returnde = "convertor_dolly";
+                            accessory = "convertor_dolly";
                             break;
                         }
                         if (result[j].Contains("data_path: "))
                         {
-                            returnde = result[j].Replace("data_path: \"/def/vehicle/trailer/",
+                            accessory = result[j].Replace("data_path: \"/def/vehicle/trailer/",
                                 "").Replace(Environment.NewLine, "")
                                 .Replace(" ", "").Replace("\r", "").Replace("\n", "")
                                 .Replace(".sii\"", "");
@@ -47,7 +47,7 @@ namespace TB_Client
 
             }
 
-            return returnde;
+            return accessory;
         }
         public Tuple<string, string> delivery_accessories(string _nameless)
         {
@@ -63,14 +63,14 @@ namespace TB_Client
                     {
                         for(int j=i; j<result.Count();j++)
                         {
-                            string husplito = result[j];
-                            husplito = husplito.Replace(Environment.NewLine, "");
-                            husplito = husplito.Replace(" ", "");
-                            husplito = husplito.Replace("\r", "");
-                            husplito = husplito.Replace("\n", "");
-                            if (husplito.Contains("slave_trailer"))
+                            string line = result[j];
+                            line = line.Replace(Environment.NewLine, "");
+                            line = line.Replace(" ", "");
+                            line = line.Replace("\r", "");
+                            line = line.Replace("\n", "");
+                            if (line.Contains("slave_trailer"))
                             {
-                                slave= husplito.Replace("slave_trailer:", "");
+                                slave= line.Replace("slave_trailer:", "");
                                 slave = slave.Replace(Environment.NewLine, "");
                                 slave = slave.Replace(" ", "");
                                 slave = slave.Replace("\r", "");
@@ -78,9 +78,9 @@ namespace TB_Client
                                 returner_message += "\r\nslave: " + slave;
 
                             }
-                            else if (husplito.Contains("accessories[0]"))
+                            else if (line.Contains("accessories[0]"))
                             {
-                                accessories[0] = husplito.Replace("accessories[0]:", "");
+                                accessories[0] = line.Replace("accessories[0]:", "");
                                 accessories[0] = accessories[0].Replace(Environment.NewLine, "");
                                 accessories[0] = accessories[0].Replace(" ", "");
                                 accessories[0] = accessories[0].Replace("\r", "");
@@ -109,9 +109,9 @@ namespace TB_Client
                                         OUTPUT = accessories_back(accessories[0]) + color;
                                 }
                             }
-                            else if (husplito.Contains("accessories[1]"))
+                            else if (line.Contains("accessories[1]"))
                             {
-                                accessories[1] = husplito.Replace("accessories[1]:", "");
+                                accessories[1] = line.Replace("accessories[1]:", "");
                                 accessories[1] = accessories[1].Replace(Environment.NewLine, "");
                                 accessories[1] = accessories[1].Replace(" ", "");
                                 accessories[1] = accessories[1].Replace("\r", "");
@@ -120,9 +120,9 @@ namespace TB_Client
                                 returner_message += "\r\n" + accessories_back(accessories[1]);
 
                             }
-                            else if (husplito.Contains("accessories[2]"))
+                            else if (line.Contains("accessories[2]"))
                             {
-                                accessories[2] = husplito.Replace("accessories[2]:", "");
+                                accessories[2] = line.Replace("accessories[2]:", "");
                                 accessories[2] = accessories[2].Replace(Environment.NewLine, "");
                                 accessories[2] = accessories[2].Replace(" ", "");
                                 accessories[2] = accessories[2].Replace("\r", "");
@@ -131,9 +131,9 @@ namespace TB_Client
                                 returner_message += "\r\n" + accessories_back(accessories[2]);
 
                             }
-                            else if (husplito.Contains("accessories[3]"))
+                            else if (line.Contains("accessories[3]"))
                             {
-                                accessories[3] = husplito.Replace("accessories[3]:", "");
+                                accessories[3] = line.Replace("accessories[3]:", "");
                                 accessories[3] = accessories[3].Replace(Environment.NewLine, "");
                                 accessories[3] = accessories[3].Replace(" ", "");
                                 accessories[3] = accessories[3].Replace("\r", "");
@@ -143,9 +143,9 @@ namespace TB_Client
                                 if (accessories_back(accessories[3]) != null)
                                     OUTPUT = accessories_back(accessories[3]) + color;
                             }
-                            else if (husplito.Contains("accessories[4]"))
+                            else if (line.Contains("accessories[4]"))
                             {
-                                accessories[4] = husplito.Replace("accessories[4]:", "");
+                                accessories[4] = line.Replace("accessories[4]:", "");
                                 accessories[4] = accessories[4].Replace(Environment.NewLine, "");
                                 accessories[4] = accessories[4].Replace(" ", "");
                                 accessories[4] = accessories[4].Replace("\r", "");
@@ -155,9 +155,9 @@ namespace TB_Client
                                 if (accessories_back(accessories[4]) != null)
                                     OUTPUT = accessories_back(accessories[4]) + color;
                             }
-                            else if (husplito.Contains("accessories[5]"))
+                            else if (line.Contains("accessories[5]"))
                             {
-                                accessories[5] = husplito.Replace("accessories[5]:", "");
+                                accessories[5] = line.Replace("accessories[5]:", "");
                                 accessories[5] = accessories[5].Replace(Environment.NewLine, "");
                                 accessories[5] = accessories[5].Replace(" ", "");
                                 accessories[5] = accessories[5].Replace("\r", "");
@@ -167,7 +167,7 @@ namespace TB_Client
                                 if (accessories_back(accessories[5]) != null)
                                     OUTPUT = accessories_back(accessories[5]) + color;
                             }
-                            else if (husplito == "}")
+                            else if (line == "}")
                             {
                                 returner_message += "\r\n____";
                                 break;
@@ -222,9 +222,7 @@ namespace TB_Client
 
         public Tuple<string, string> FindDelivery(string msg)
         {
-            var returner_message = "";
             string trailerVin = "";
-            string[] accessories = new string[6];
             result = msg.Split('\r');
             for (int i = 0; i < result.Count(); i++)
             {
@@ -251,7 +249,6 @@ namespace TB_Client
                     break;
                 }
             }
-            returner_message += "tr_last: " + trailerVin;
             return delivery_accessories(trailerVin);
         }
     }

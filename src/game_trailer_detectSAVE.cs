@@ -12,7 +12,7 @@ namespace TB_Client
 
         public string accessories_back(string _nameless)
         {
-            string returnde = null;
+            string accessory = null;
             for (int i = 0; i < result.Count(); i++)
             {
                 if (result[i].Contains("vehicle_accessory : " + _nameless + " {"))
@@ -21,7 +21,7 @@ namespace TB_Client
                     {
                         if (result[j].Contains("_jeep"))
                         {
-                            returnde = "jeep";
+                            accessory = "jeep";
                             break;
                         }
                         if (result[j].Contains("data_path: "))
@@ -39,7 +39,7 @@ namespace TB_Client
                                 color = "_red";
                             var split = hodnota.Split('.');
                             if (split.Length == 1) break;
-                            returnde = split[0];
+                            accessory = split[0];
 
                             break;
                         }
@@ -48,7 +48,7 @@ namespace TB_Client
 
             }
 
-            return returnde;
+            return accessory;
         }
         public string delivery_accessories(string _nameless)
         {
@@ -64,14 +64,14 @@ namespace TB_Client
                     {
                         for (int j = i; j < result.Count(); j++)
                         {
-                            string husplito = result[j];
-                            husplito = husplito.Replace(Environment.NewLine, "");
-                            husplito = husplito.Replace(" ", "");
-                            husplito = husplito.Replace("\r", "");
-                            husplito = husplito.Replace("\n", "");
-                            if (husplito.Contains("slave_trailer"))
+                            string line = result[j];
+                            line = line.Replace(Environment.NewLine, "");
+                            line = line.Replace(" ", "");
+                            line = line.Replace("\r", "");
+                            line = line.Replace("\n", "");
+                            if (line.Contains("slave_trailer"))
                             {
-                                slave = husplito.Replace("slave_trailer:", "");
+                                slave = line.Replace("slave_trailer:", "");
                                 slave = slave.Replace(Environment.NewLine, "");
                                 slave = slave.Replace(" ", "");
                                 slave = slave.Replace("\r", "");
@@ -79,9 +79,9 @@ namespace TB_Client
                                 returner_message += "\r\nslave: " + slave;
 
                             }
-                            else if (husplito.Contains("accessories[0]"))
+                            else if (line.Contains("accessories[0]"))
                             {
-                                accessories[0] = husplito.Replace("accessories[0]:", "");
+                                accessories[0] = line.Replace("accessories[0]:", "");
                                 accessories[0] = accessories[0].Replace(Environment.NewLine, "");
                                 accessories[0] = accessories[0].Replace(" ", "");
                                 accessories[0] = accessories[0].Replace("\r", "");
@@ -100,9 +100,9 @@ namespace TB_Client
                                         OUTPUT = accessories_back(accessories[0]) + color;
                                 }
                             }
-                            else if (husplito.Contains("accessories[1]"))
+                            else if (line.Contains("accessories[1]"))
                             {
-                                accessories[1] = husplito.Replace("accessories[1]:", "");
+                                accessories[1] = line.Replace("accessories[1]:", "");
                                 accessories[1] = accessories[1].Replace(Environment.NewLine, "");
                                 accessories[1] = accessories[1].Replace(" ", "");
                                 accessories[1] = accessories[1].Replace("\r", "");
@@ -111,9 +111,9 @@ namespace TB_Client
                                 returner_message += "\r\n" + accessories_back(accessories[1]);
 
                             }
-                            else if (husplito.Contains("accessories[2]"))
+                            else if (line.Contains("accessories[2]"))
                             {
-                                accessories[2] = husplito.Replace("accessories[2]:", "");
+                                accessories[2] = line.Replace("accessories[2]:", "");
                                 accessories[2] = accessories[2].Replace(Environment.NewLine, "");
                                 accessories[2] = accessories[2].Replace(" ", "");
                                 accessories[2] = accessories[2].Replace("\r", "");
@@ -122,9 +122,9 @@ namespace TB_Client
                                 returner_message += "\r\n" + accessories_back(accessories[2]);
 
                             }
-                            else if (husplito.Contains("accessories[3]"))
+                            else if (line.Contains("accessories[3]"))
                             {
-                                accessories[3] = husplito.Replace("accessories[3]:", "");
+                                accessories[3] = line.Replace("accessories[3]:", "");
                                 accessories[3] = accessories[3].Replace(Environment.NewLine, "");
                                 accessories[3] = accessories[3].Replace(" ", "");
                                 accessories[3] = accessories[3].Replace("\r", "");
@@ -134,9 +134,9 @@ namespace TB_Client
                                 if (accessories_back(accessories[3]) != null)
                                     OUTPUT = accessories_back(accessories[3]) + color;
                             }
-                            else if (husplito.Contains("accessories[4]"))
+                            else if (line.Contains("accessories[4]"))
                             {
-                                accessories[4] = husplito.Replace("accessories[4]:", "");
+                                accessories[4] = line.Replace("accessories[4]:", "");
                                 accessories[4] = accessories[4].Replace(Environment.NewLine, "");
                                 accessories[4] = accessories[4].Replace(" ", "");
                                 accessories[4] = accessories[4].Replace("\r", "");
@@ -146,9 +146,9 @@ namespace TB_Client
                                 if (accessories_back(accessories[4]) != null)
                                     OUTPUT = accessories_back(accessories[4]) + color;
                             }
-                            else if (husplito.Contains("accessories[5]"))
+                            else if (line.Contains("accessories[5]"))
                             {
-                                accessories[5] = husplito.Replace("accessories[5]:", "");
+                                accessories[5] = line.Replace("accessories[5]:", "");
                                 accessories[5] = accessories[5].Replace(Environment.NewLine, "");
                                 accessories[5] = accessories[5].Replace(" ", "");
                                 accessories[5] = accessories[5].Replace("\r", "");
@@ -158,7 +158,7 @@ namespace TB_Client
                                 if (accessories_back(accessories[5]) != null)
                                     OUTPUT = accessories_back(accessories[5]) + color;
                             }
-                            else if (husplito == "}")
+                            else if (line == "}")
                             {
                                 returner_message += "\r\n____";
                                 break;
@@ -176,9 +176,7 @@ namespace TB_Client
 
         public string FindDelivery(string msg)
         {
-            var returner_message = "";
             string trailerVin = "";
-            string[] accessories = new string[6];
             result = msg.Split('\r');
             for (int i = 0; i < result.Count(); i++)
             {
@@ -205,7 +203,6 @@ namespace TB_Client
                     break;
                 }
             }
-            returner_message += "tr_last: " + trailerVin;
             return delivery_accessories(trailerVin);
         }
     }

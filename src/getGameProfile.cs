@@ -25,9 +25,8 @@ namespace TB_Client
             string localdir = "";
             string steamdir = "";
             // Creates the key if absent; the handle it returns is closed at once.
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE\\TalroDex").Close();
-            Microsoft.Win32.RegistryKey key;
-            key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Valve\\Steam");
+            Registry.CurrentUser.CreateSubKey("SOFTWARE\\TalroDex").Close();
+            RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Valve\\Steam");
 
             try
             {
@@ -43,7 +42,7 @@ namespace TB_Client
             }
             try
             {
-                using (Microsoft.Win32.RegistryKey activeProcess = key.OpenSubKey("ActiveProcess"))
+                using (RegistryKey activeProcess = key.OpenSubKey("ActiveProcess"))
                     steamId = Convert.ToInt32(activeProcess.GetValue("ActiveUser").ToString());
             }
             catch

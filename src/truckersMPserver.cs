@@ -26,11 +26,11 @@ namespace TB_Client
             {
                 DirectoryInfo dinfo = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + game + "MP\\logs");
 
-                foreach (FileInfo Files in dinfo.GetFiles().OrderByDescending(p => p.LastWriteTime).ToArray())
+                foreach (FileInfo file in dinfo.GetFiles().OrderByDescending(p => p.LastWriteTime).ToArray())
                 {
-                    if (Files.Name.Substring(0, 4) == "chat")
+                    if (file.Name.Substring(0, 4) == "chat")
                     {
-                        fileLog = Files.FullName;
+                        fileLog = file.FullName;
                         break;
                     }
                 }
@@ -39,22 +39,22 @@ namespace TB_Client
                 {
 
                     string server = "";
-                    string ALL = "";
+                    string allText = "";
 
                     using (var fs = new FileStream(fileLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     using (var sr = new StreamReader(fs, Encoding.UTF8))
                     {
                         while ((line = sr.ReadLine()) != null)
                         {
-                            ALL += line;
+                            allText += line;
                         }
                     }
                      
-                    int StartIndex = ALL.LastIndexOf("Connecting") + 14;
-                    if (ALL.Substring(StartIndex).Contains("established"))
+                    int startIndex = allText.LastIndexOf("Connecting") + 14;
+                    if (allText.Substring(startIndex).Contains("established"))
                     {
-                        int subStringLength = ALL.IndexOf(" server...", StartIndex) - StartIndex;
-                        server = ALL.Substring(StartIndex, subStringLength);
+                        int subStringLength = allText.IndexOf(" server...", startIndex) - startIndex;
+                        server = allText.Substring(startIndex, subStringLength);
                         Log.update("TMP server: " + server);
                     }
                     else

@@ -64,7 +64,7 @@ namespace TB_Client.Tests
 
                 new DeliveryFunctions().SaveFile(Delivery(201, 7));
                 File.Move(Nastaveni.folderDeliveries + "201.tb", Nastaveni.folderDelivered + "201.tb");
-                Nastaveni.uplaoded.Clear();
+                Nastaveni.uploaded.Clear();
                 new DeliveryFunctions().CheckUploadFolder();
                 Ui.WaitUntil(() => (string)Ui.Cell(201, "status") == languages.stringy.duplicate, "duplicate answered");
             });

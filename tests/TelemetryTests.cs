@@ -106,7 +106,7 @@ namespace TB_Client.Tests
 
                 controllers.console admin = Ui.Form.panelLogged.admin;
                 Assert.Contains(" - NEW DELIVERY " + id, admin.txtConsole.Text);
-                Ui.WaitUntil(() => admin.lblDriven.Text == "2" && admin.lblCompused.Text == "1", "console panel filled");
+                Ui.WaitUntil(() => admin.lblDriven.Text == "2" && admin.lblConsumption.Text == "1", "console panel filled");
                 Assert.Equal("72", admin.lblMaxKph.Text);
                 Assert.Equal(2f, Ui.Cell(id, "driven"));
             });

@@ -75,11 +75,11 @@ namespace TB_Client.Tests
                     Control shown = Ui.Form.panelLogged.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Single(c => c.Visible && !(c is button));
                     Assert.Equal(name, shown.Name);
                     Raise(entry.label, "OnMouseLeave", EventArgs.Empty);
-                    Assert.Equal(Ui.Form.def_b_d, entry.BackColor);
+                    Assert.Equal(Ui.Form.menuHighlight, entry.BackColor);
                 }
                 button about = Entry("about");
                 Raise(about.label, "OnMouseEnter", EventArgs.Empty);
-                Assert.Equal(Ui.Form.def_b_d, about.BackColor);
+                Assert.Equal(Ui.Form.menuHighlight, about.BackColor);
                 Raise(about.label, "OnMouseLeave", EventArgs.Empty);
                 Assert.Equal(Color.Transparent, about.BackColor);
                 button exit = Entry("exit");

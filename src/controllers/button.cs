@@ -39,7 +39,7 @@ namespace TB_Client.controllers
                 if (((Label)sender).AccessibleName == "exit")
                     ((Label)sender).Parent.BackColor = Color.FromArgb(217, 83, 79);
                 else
-                    ((Label)sender).Parent.BackColor = Globals.form.def_b_d;
+                    ((Label)sender).Parent.BackColor = Globals.form.menuHighlight;
             }
             catch
             {

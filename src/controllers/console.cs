@@ -18,7 +18,7 @@ namespace TB_Client.controllers
         public Label lblMaxKph;
         public Label lblMaxMph;
         public Label lblDriven;
-        public Label lblCompused;
+        public Label lblConsumption;
 
         public console()
         {
@@ -71,7 +71,7 @@ namespace TB_Client.controllers
             lblMaxKph = AddValue("Max km/h", 4);
             lblMaxMph = AddValue("Max mph", 5);
             lblDriven = AddValue("Driven km", 6);
-            lblCompused = AddValue("Fuel used", 7);
+            lblConsumption = AddValue("Fuel used", 7);
             AutoScaleMode = AutoScaleMode.Font;
             BackColor = Color.FromArgb(240, 240, 240);
             Name = "console";

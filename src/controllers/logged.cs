@@ -64,7 +64,7 @@ namespace TB_Client.controllers
             foreach (Control panel in content.Controls)
                 panel.Visible = panel.Name == name;
             foreach (Control entry in menu.Controls)
-                entry.BackColor = entry.AccessibleName == name ? Globals.form.def_b_d : Color.Transparent;
+                entry.BackColor = entry.AccessibleName == name ? Globals.form.menuHighlight : Color.Transparent;
         }
 
         /// <summary>
