@@ -50,7 +50,7 @@ namespace TB_Client
         /// <summary>
         /// True while a multiplayer session runs.
         /// </summary>
-        public static bool spORmp;
+        public static bool multiplayer;
         public static CheckProcess commandForbidden;
         public static List<CheckProcess> listProcesses = new List<CheckProcess>();
         public static List<int> delivering = new List<int>();

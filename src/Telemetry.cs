@@ -19,7 +19,7 @@ namespace TB_Client
     class Telemetry
     {
         public SCSSdkTelemetry sdkTelemetry;
-        public SCSSdkClient.Object.SCSTelemetry data;
+        public SCSTelemetry data;
         public DeliveryData actualDeliveryData;
         /// <summary>
         /// Id key of the last delivered or cancelled job, used to ignore repeated start events for
@@ -27,7 +27,7 @@ namespace TB_Client
         /// </summary>
         private string lastDelivery = "";
         public bool isRunning = false;
-        private getGameProfile gGP;
+        private getGameProfile profileWatcher;
         private string oldProfile = "";
         /// <summary>
         /// Refuel amount last seen from the game. A refuel is counted only when the game's value
@@ -68,7 +68,7 @@ namespace TB_Client
 
             Globals.form.LoadDeliveriesFiles();
             actualDeliveryData = null;
-            gGP = new getGameProfile();
+            profileWatcher = new getGameProfile();
 
             Nastaveni.commandForbidden = null;
             try
@@ -106,7 +106,7 @@ namespace TB_Client
                 Globals.form.panelLogged.processesChecker.Suspend();
                 Console.WriteLine("Stop THREAD processesChecker");
             }
-            gGP.alive = false;
+            profileWatcher.alive = false;
         }
 
         public bool InvokeRequired { get; private set; }
@@ -116,7 +116,7 @@ namespace TB_Client
         /// but not started. This handler does the real start once cargo is loaded, trailer 0 is
         /// attached and the game is not paused.
         /// </summary>
-        private void TelemetryData(SCSSdkClient.Object.SCSTelemetry _data, bool updated)
+        private void TelemetryData(SCSTelemetry _data, bool updated)
         {
             try
             {
@@ -1123,12 +1123,12 @@ namespace TB_Client
             if (frame.Paused == false)
             {
                 // The multiplayer server is queried again only while its state is "-" or "err",
-                // and only when Nastaveni.spORmp is true.
+                // and only when Nastaveni.multiplayer is true.
                 if (Nastaveni.gp.profile != "" && Nastaveni.hra != "nic")
                 {
                     if (Nastaveni.serverConnected == "-" || Nastaveni.serverConnected == "err")
                     {
-                        if (Nastaveni.spORmp == true)
+                        if (Nastaveni.multiplayer == true)
                         {
                             Nastaveni.serverConnected = new truckersMPserver().checkServer();
                         }
@@ -1138,11 +1138,11 @@ namespace TB_Client
                 Globals.form.panelLogged.admin.txtTMPserver.Text = Nastaveni.serverConnected;
                 // While driving, the profile thread is told to stop. It runs again only while the
                 // game is paused.
-                gGP.alive = false;
+                profileWatcher.alive = false;
             }
             else if (Nastaveni.hra != "nic")
             {
-                gGP.threadStart();
+                profileWatcher.threadStart();
                 // A profile change is handled once per change. An empty profile drops the live
                 // job. A new profile that is on a job tries to resume it from disk.
                 if (oldProfile != Nastaveni.gp.profile)

@@ -60,7 +60,7 @@ namespace TB_Client
             {
                 for (int i = 0; i < result.Count(); i++)
                 {
-                    if (result[i].Contains("trailer : " + _nameless + " {")) //najde naveš
+                    if (result[i].Contains("trailer : " + _nameless + " {")) // finds the trailer
                     {
                         for (int j = i; j < result.Count(); j++)
                         {
@@ -181,7 +181,7 @@ namespace TB_Client
             for (int i = 0; i < result.Count(); i++)
             {
 
-                if (result[i].Contains("company : company."))//najde první moménet aktivního úkolu
+                if (result[i].Contains("company : company.")) // finds the first mention of the active job
                 {
                     for (int j = i; j < result.Count(); j++)
                     {

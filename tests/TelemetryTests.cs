@@ -265,7 +265,7 @@ namespace TB_Client.Tests
                         Start(Frames.Job("Tabor", 1008));
                         Ui.WaitUntil(() => Actual.dataDecrypted.faul == 3 && Actual.dataDecrypted.cheats.Any(c => c.name == "sleep"), "cheats recorded", 30);
                         Assert.Contains(Actual.dataDecrypted.cheats, c => c.name == "3-warp" && c.path == "2");
-                        Assert.True(Nastaveni.spORmp);
+                        Assert.True(Nastaveni.multiplayer);
                     }
                     finally
                     {

@@ -132,7 +132,7 @@ namespace TB_Client.classes
                     }
                     if (content[i].Contains(" : t_locked_fps ") || content[i].Contains(" : uset t_locked_fps "))
                     {
-                        // Pres konzoli zmenil t_locked_fps
+                        // t_locked_fps changed through the console
                         String[] parametry = content[i].Split(':');
                         float t_locked_fps = float.Parse(parametry[3].Replace("\"", "").Replace("'", "").Replace("t_locked_fps", "").Replace("uset", ""), System.Globalization.CultureInfo.InvariantCulture);
                         // Any positive locked frame rate is reported; 0 is not.

@@ -94,7 +94,7 @@ namespace TB_Client.controllers
                     }
                     Nastaveni.listProcesses = found;
                     Nastaveni.commandForbidden = config.checkFaul();
-                    Nastaveni.spORmp = config.checkSessionGame();
+                    Nastaveni.multiplayer = config.checkSessionGame();
                 }
                 catch (Exception ex)
                 {
